@@ -1,0 +1,420 @@
+using Primavera.Platform.Exceptions;
+using PrimaveraSupportNetSupport.PInvoke.SafeNative;
+using System;
+using System.Windows.Forms;
+using System.Xml;
+using UpgradeHelpers.Helpers;
+
+namespace EVTEVIO
+{
+    public partial class BSFormato : ITTEBS100.ITTEBSTransB2BXml
+    {
+
+        private void ConstroiDocumentoFinanceiroVendas(XmlDocument objXmlDoc)
+        {
+            XmlNodeList s = null;
+            XmlNodeList x = null;
+            XmlNode t = null;
+            string artigo = string.Empty;
+            double dblQuantidade = 0.0;
+            double dblPrecoUnitario = 0.0;
+            string strUnidade = string.Empty;
+            string strErro = string.Empty;
+            dynamic ovd = null;
+            bool bln_IgnoraDescAdc = false;
+            bool add = false;
+            string strArtigoAssociado = string.Empty;
+            string strPKArtigoAssociado = string.Empty;
+            string strCodigoArtPartilhado = string.Empty;
+            float sngTaxa = 0;
+            string codImposto = string.Empty;
+            float sngTaxaImposto = 0;
+            string Assinatura = string.Empty;
+            string CharAssinaturaDe4 = string.Empty;
+            string CharAssinaturaAte4 = string.Empty;
+            int linhaCorrigida = 0;
+            try
+            {
+                strErro = "";
+                int tipoDadosRelacionados = 5;
+                var _with1 = m_objErpBSO.Vendas.Documentos;
+                // Load the related data into the document before the header and lines are filled.
+                _with1.PreencheDadosRelacionados((VndBE100.VndBEDocumentoVenda)m_objDocumento, ref tipoDadosRelacionados);
+                object argt3 = "/Invoice/InvoiceHeader/InvoiceNumber/Reference/RefNum";
+                s = objXmlDoc.SelectNodes((string)argt3);
+                // The reference number is required and is used both as Referencia and as
+                // Requisicao.
+                if (s.Count == 0)
+                {
+                    throw new ExpectedException(3000, "_ConstroiDocumentoDEBITNOTE", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13960, "GCP"));
+                }
+                m_objDocumento.Referencia = s[0].InnerText;
+                m_objDocumento.Requisicao = s[0].InnerText;
+                object argt4 = "InvoiceIssueDate";
+                s = objXmlDoc.GetElementsByTagName((string)argt4);
+                if (s.Count == 0)
+                {
+                    throw new ExpectedException(3000, "_ConstroiDocumentoDEBITNOTE", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13961, "GCP"));
+                }
+                // The issue date is read from the first InvoiceIssueDate element found anywhere in
+                // the document, not from a fixed path. The same date is used for both the loading
+                // and unloading dates.
+                m_objDocumento.DataDoc = modBSFormatoFuncoes.GetDateFromString(s[0].InnerText, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000);
+                {
+                    modBSFormatoFuncoes.PreencheDatasCargaDescargaDocumento(m_objErpBSO, m_objDocumento, "V", Convert.ToDateTime(m_objDocumento.DataDoc), Convert.ToDateTime(m_objDocumento.DataDoc));
+                }
+                object argt5 = "/Invoice/InvoiceHeader/InvoiceCurrency/Currency/CurrencyCoded";
+                s = objXmlDoc.SelectNodes((string)argt5);
+                if (s.Count == 0)
+                {
+                    throw new ExpectedException(3000, "_ConstroiDocumentoDEBITNOTE", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13962, "GCP"));
+                }
+                m_objDocumento.Moeda = s[0].InnerText;
+                // Header discounts are forced to zero, and line discounts are also cleared below.
+                m_objDocumento.DescEntidade = 0;
+                m_objDocumento.DescFinanceiro = 0;
+                object argt6 = "/Invoice/InvoiceHeader/ListOfStructuredNote/StructuredNote[NoteID='DGCI']/GeneralNote";
+                s = objXmlDoc.SelectNodes((string)argt6);
+                // Fall back to the note with NoteID 6 when there is no note with NoteID 'DGCI'. If
+                // neither exists, the signature fields are left unset.
+                if (s.Count == 0)
+                {
+                    object argt7 = "/Invoice/InvoiceHeader/ListOfStructuredNote/StructuredNote[NoteID='6']/GeneralNote";
+                    s = objXmlDoc.SelectNodes((string)argt7);
+                }
+                if (s.Count > 0)
+                {
+                    Assinatura = s[0].InnerText;
+                    m_objDocumento.Assinatura = Assinatura;
+                    m_objDocumento.VersaoAssinatura = "1";
+                    // The certificate is extracted only when the note has this text, compared
+                    // case-insensitively in the current culture.
+                    if (!(Assinatura.IndexOf("Processado por programa certificado", StringComparison.CurrentCultureIgnoreCase) < 0))
+                    {
+                        // Start of the certificate text: the 1-based position two characters after
+                        // the first 'º'. Example: with 'º' at zero-based index 10, IndexOf gives
+                        // 10 and the result is 12. If there is no 'º', IndexOf returns -1 and the
+                        // start becomes 1.
+                        CharAssinaturaDe4 = Convert.ToString(Assinatura.IndexOf('º') + 1 + 1);
+                        // 1-based position of the first '/' at or after the start, minus one. VB
+                        // InStr returns 0 when there is none, which gives -1 here.
+                        CharAssinaturaAte4 = Convert.ToString(
+                            Microsoft.VisualBasic.Strings.InStr(
+                                Convert.ToInt32(
+                                    double.Parse(CharAssinaturaDe4)),
+                                    Assinatura, "/", Microsoft.VisualBasic.CompareMethod.Text) - 1
+                            );
+                        // The length is Len(Assinatura) minus CharAssinaturaAte4, capped to the
+                        // characters left from the start, so Substring cannot run past the end.
+                        // Example: for a length of 40, a start of 12 and a '/' at position 20,
+                        // CharAssinaturaAte4 is 19, so the length is min(21, 29) = 21.
+                        m_objDocumento.Certificado = Assinatura.Substring(Convert.ToInt32(double.Parse(CharAssinaturaDe4)) - 1, Math.Min(
+                                Convert.ToInt32(Microsoft.VisualBasic.Strings.Len(Assinatura) - double.Parse(CharAssinaturaAte4)), Assinatura.Length - (Convert.ToInt32(double.Parse(CharAssinaturaDe4)) - 1)));
+                    }
+                }
+                object argt8 = "/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/PartyID/Identifier/Ident";
+                s = objXmlDoc.SelectNodes((string)argt8);
+                if (s.Count > 0)
+                {
+                    // Each delivery field is optional: if it is missing, the corresponding user
+                    // field is left as it is.
+                    m_objDocumento.CamposUtil["CDU_CodJMLocalEntrega"].Valor = s[0].InnerText;
+                }
+                object argt9 = "/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/NameAddress/Name1";
+                s = objXmlDoc.SelectNodes((string)argt9);
+                if (s.Count > 0)
+                {
+                    m_objDocumento.CamposUtil["CDU_NomeEntrega"].Valor = s[0].InnerText;
+                }
+
+                object argt10 = "/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/NameAddress/Street";
+                s = objXmlDoc.SelectNodes((string)argt10);
+                if (s.Count > 0)
+                {
+                    m_objDocumento.CamposUtil["CDU_MoradaEntrega"].Valor = s[0].InnerText;
+                }
+                object argt11 = "/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/NameAddress/PostalCode";
+                s = objXmlDoc.SelectNodes((string)argt11);
+                if (s.Count > 0)
+                {
+                    m_objDocumento.CamposUtil["CDU_CodPostalEntrega"].Valor = s[0].InnerText;
+                }
+                object argt12 = "/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/NameAddress/City";
+                s = objXmlDoc.SelectNodes((string)argt12);
+                if (s.Count > 0)
+                {
+                    m_objDocumento.CamposUtil["CDU_LocalCodPostalEntrega"].Valor = s[0].InnerText;
+                }
+
+                object argt0 = "/Invoice/InvoiceDetail/ListOfInvoiceItemDetail/InvoiceItemDetail";
+                x = objXmlDoc.SelectNodes((string)argt0);
+
+                linhaCorrigida = 0;
+
+                for (int i = 0; i <= x.Count - 1; i++)
+                {
+                   // Index of the document line this item is expected to occupy; it is 1-based and
+                   // always one past the line count after the previous item.
+                   linhaCorrigida = linhaCorrigida + 1;
+                    artigo = string.Empty;
+                    strArtigoAssociado = string.Empty;
+                    strPKArtigoAssociado = string.Empty;
+                    strCodigoArtPartilhado = string.Empty;
+                    t = x[i];
+                    object argt13 = "InvoiceBaseItemDetail/ItemIdentifiers/PartNumbers/BuyerPartNumber/PartNum/PartID";
+                    s = (XmlNodeList)t.SelectNodes((string)argt13);
+                    if (s.Count > 0)
+                    {
+                        strArtigoAssociado = s[0].InnerText;
+                    }
+                    object argt14 = "InvoiceBaseItemDetail/ItemIdentifiers/PartNumbers/StandardPartNumber/ProductIdentifierCoded/ProductIdentifier";
+                    s = (XmlNodeList)t.SelectNodes((string)argt14);
+                    // SelectNodes on an XmlNode does not return null for a valid path, so either
+                    // empty-case branch clears the shared-article code.
+                    if (!(s == null))
+                    {
+                        if (s.Count > 0)
+                        {
+                            strCodigoArtPartilhado = s[0].InnerText;
+                        }
+                        else
+                        {
+                            strCodigoArtPartilhado = string.Empty;
+                        }
+                    }
+                    else
+                    {
+                        strCodigoArtPartilhado = string.Empty;
+                    }
+
+                    strPKArtigoAssociado = string.Empty;
+                    string argt15 = "eTrans";
+                    // B2BUtilArtigosParceiro, an eTrans attribute of the entity, decides whether
+                    // partner article codes are used in the mapping.
+                    add = m_objErpBSO.DSO.Plat.Utils.FBool(
+                            modBSFormatoFuncoes.DaValorAtributoComunicacaoEntidade(
+                                m_objErpBSO,
+                                ref argt15,
+                                Convert.ToString(m_objDocumento.TipoEntidade),
+                                Convert.ToString(m_objDocumento.Entidade),
+                                "B2BUtilArtigosParceiro"));
+
+                    // An empty result means the item is skipped: it adds no line, and
+                    // DaArtigoAssociado may put text in strErro. Errors are raised only after
+                    // every item has been processed.
+                    artigo = DaArtigoAssociado(strArtigoAssociado, ref strPKArtigoAssociado,
+                        ref strCodigoArtPartilhado, add, ref strErro,
+                        Convert.ToString(m_objDocumento.TipoEntidade), Convert.ToString(m_objDocumento.Entidade));
+
+
+                    if (Microsoft.VisualBasic.Strings.Len(artigo) > 0)
+                    {
+                        object argt16 = "InvoiceBaseItemDetail/TotalQuantity/Quantity/QuantityValue";
+                        s = (XmlNodeList)t.SelectNodes((string)argt16);
+                        if (s.Count == 0)
+                        {
+                            throw new ExpectedException(3000, "_ConstroiDocumentoDEBITNOTE", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13973, "GCP"));
+                        }
+
+                        dblQuantidade = double.Parse(
+                            modBSFormatoFuncoes.DaXmlValor(s[0].InnerText));
+                        object argt17 = "InvoicePricingDetail/ListOfPrice/Price/UnitPrice/UnitPriceValue";
+                        s = (XmlNodeList)t.SelectNodes((string)argt17);
+                        if (s.Count == 0)
+                        {
+                            throw new ExpectedException(3000, "_ConstroiDocumentoDEBITNOTE", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13974, "GCP"));
+                        }
+                        // The price from the XML is rounded to 3 decimals here. The eco-tax
+                        // adjustment below rounds again, using the document's own rounding
+                        // setting.
+                        dblPrecoUnitario = u2lpri.Arredonda(double.Parse(
+                            modBSFormatoFuncoes.DaXmlValor(s[0].InnerText)), 3);
+
+                        if (Convert.ToString(
+                            m_objDocumento.TipoEntidade) == "C")
+                        {
+                            // ovd is set only for entity types "C" and "O". For any other type it
+                            // stays null, and the dynamic call below fails.
+                            ovd = m_objErpBSO.Base.Clientes.Edita(
+                                Convert.ToString(
+                                m_objDocumento.Entidade));
+                        }
+                        else if (Convert.ToString(
+                                    m_objDocumento.TipoEntidade) == "O")
+                        {
+                            ovd = m_objErpBSO.Base.OutrosTerceiros.Edita(
+                                    Convert.ToString(
+                                        m_objDocumento.Entidade));
+                        }
+                        // The eco-tax value is deducted only when the entity has the
+                        // CDU_PrecoComEcoTaxB2B field, that field is true, and the article is
+                        // subject to eco-tax. Example: a price of 10.500 with an EcoValor of 0.250
+                        // becomes 10.250.
+                        if (Convert.ToBoolean(
+                            ovd.CamposUtil.Existe("CDU_PrecoComEcoTaxB2B")))
+                        {
+                            if (Convert.ToBoolean(
+                                ovd.CamposUtil["CDU_PrecoComEcoTaxB2B"].Valor))
+                            {
+                                if (ReflectionHelper.GetPrimitiveValue<bool>(
+                                    m_objErpBSO.Base.Artigos.DaValorAtributo(
+                                        artigo, "SujeitoEcotaxa")))
+                                {
+                                    dblPrecoUnitario = u2lpri.Arredonda(
+                                        dblPrecoUnitario
+                                        - ReflectionHelper.GetPrimitiveValue<double>(m_objErpBSO.Base.Artigos.DaValorAtributo(artigo, "EcoValor")),
+                                        (short)m_objDocumento.Arredondamento);
+                                }
+                            }
+                        }
+
+                        string strArmazem = string.Empty;
+                        string strLocalizacao = string.Empty;
+                        m_objErpBSO.Vendas.Documentos.AdicionaLinha((VndBE100.VndBEDocumentoVenda)m_objDocumento, artigo, ref
+                            dblQuantidade, ref strArmazem, ref strLocalizacao, dblPrecoUnitario, -1, "", 1, 1, 1);
+                        modBSFormatoFuncoes.InitCDUs(m_objErpBSO,
+                                ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida), "V", Convert.ToString(m_objDocumento.Tipodoc),
+                                false);
+                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).Quantidade = dblQuantidade;
+                        s = (XmlNodeList)t.SelectNodes((string)"InvoiceBaseItemDetail/TotalQuantity/Quantity/UnitOfMeasurement/UOMCoded");
+                        if (s.Count == 0)
+                        {
+                            throw new ExpectedException(3000, "_ConstroiDocumentoDEBITNOTE", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13975, "GCP"));
+                        }
+                        // A unit code that cannot be mapped is an error, not a default: an empty
+                        // result throws with the XML code.
+                        strUnidade = m_MapUnidades.DaUnidadePRI(s[0].InnerText);
+
+                        if (Microsoft.VisualBasic.Strings.Len(strUnidade) == 0)
+                        {
+                            throw new ExpectedException(3000, "_ConstroiDocumentoDEBITNOTE", m_objErpBSO.DSO.Plat.Strings.Formata(
+                                m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13966, "GCP"), s[0].InnerText));
+                        }
+                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).Unidade = strUnidade;
+                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).Desconto1 = 0;
+                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).Desconto2 = 0;
+                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).Desconto3 = 0;
+                        codImposto = string.Empty;
+                        sngTaxa = 0;
+                        sngTaxaImposto = 0;
+                        s = (XmlNodeList)t.SelectNodes((string)"InvoicePricingDetail/Tax/TaxPercent");
+                        // TaxPercent is required in practice: if the node is missing, s[0] throws.
+                        sngTaxa = float.Parse(
+                            modBSFormatoFuncoes.FormataSeparadorDecimal(s[0].InnerText));
+                        // A positive rate picks the VAT code by its rate. A zero rate uses the
+                        // article's own VAT code, which must itself have a 0% rate or the line is
+                        // rejected.
+                        if (sngTaxa > 0)
+                        {
+                            codImposto = m_objErpBSO.Base.Iva.DaIva(sngTaxa);
+                        }
+                        else
+                        {
+                            codImposto =
+                                ReflectionHelper.GetPrimitiveValue<string>(
+                                    m_objErpBSO.Base.Artigos.DaValorAtributo(artigo, "Iva"));
+                            sngTaxaImposto =
+                                ReflectionHelper.GetPrimitiveValue<float>(
+                                    m_objErpBSO.Base.Iva.DaValorAtributo(codImposto, "Taxa"));
+                            // This is exact float equality against 0, so any rate above zero on
+                            // the article's code throws.
+                            if (!(sngTaxaImposto == sngTaxa))
+                            {
+                                throw new ExpectedException(3000, "_ConstroiDocumentoDEBITNOTE", m_objErpBSO.DSO.Plat.Strings.Formata(
+                                    "O artigo a integrar é isento de Iva. A taxa definida para o artigo '@1@.' é superior a 0%", artigo));
+                            }
+                        }
+                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).CodIva = codImposto;
+                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).TaxaIva = sngTaxa;
+                        // BuyerLineItemNum is also required in practice, and decimal text is
+                        // accepted and then converted to an integer.
+                        s = (XmlNodeList)t.SelectNodes((string)"InvoiceBaseItemDetail/LineItemNum/BuyerLineItemNum");
+                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).B2BNumLinhaOrig = Convert.ToInt32(double.Parse(s[0].InnerText));
+
+
+                        bln_IgnoraDescAdc = false;
+
+                        // The CDU_IgnoraDescArtB2B flag is read only if the field is defined for
+                        // that entity type. Otherwise it stays false and the XML description is
+                        // used.
+                        if (Convert.ToString(m_objDocumento.TipoEntidade) == "C")
+                        {
+                            if (m_objErpBSO.Base.Clientes.DaDefCamposUtil().Existe("CDU_IgnoraDescArtB2B"))
+                            {
+                                bln_IgnoraDescAdc = ReflectionHelper.GetPrimitiveValue<bool>(
+                                    m_objErpBSO.Base.Clientes.DaValorAtributo(
+                                        Convert.ToString(m_objDocumento.Entidade), "CDU_IgnoraDescArtB2B"));
+                            }
+                        }
+                        else if (Convert.ToString(m_objDocumento.TipoEntidade) == "O")
+                        {
+                            if (m_objErpBSO.Base.OutrosTerceiros.DaDefCamposUtil().Existe("CDU_IgnoraDescArtB2B"))
+                            {
+                                bln_IgnoraDescAdc = ReflectionHelper.GetPrimitiveValue<bool>(
+                                    m_objErpBSO.Base.OutrosTerceiros.DaValorAtributo(
+                                        Convert.ToString(m_objDocumento.Entidade),
+                                        Convert.ToString(m_objDocumento.TipoEntidade), "CDU_IgnoraDescArtB2B"));
+                            }
+                        }
+                        // When the flag is true, the article's description in the entity's
+                        // language replaces the XML ItemDescription. That language description is
+                        // also the fallback when the XML has none.
+                        if (bln_IgnoraDescAdc)
+                        {
+                            ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).Descricao = ReflectionHelper.GetPrimitiveValue(
+                                modBSFormatoFuncoes.DaDescricaoArtigoIdioma(m_objErpBSO,
+                                    Convert.ToString(m_objDocumento.TipoEntidade),
+                                    Convert.ToString(m_objDocumento.Entidade), artigo));
+                        }
+                        else
+                        {
+                            s = (XmlNodeList)t.SelectNodes((string)"InvoiceBaseItemDetail/ItemIdentifiers/ItemDescription");
+                            if (s.Count > 0)
+                            {
+                                 ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).Descricao = s[0].InnerText;
+                            }
+                            else
+                            {
+                                ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).Descricao = ReflectionHelper.GetPrimitiveValue(
+                                    modBSFormatoFuncoes.DaDescricaoArtigoIdioma(m_objErpBSO,
+                                        Convert.ToString(m_objDocumento.TipoEntidade),
+                                        Convert.ToString(m_objDocumento.Entidade), artigo));
+                            }
+                        }
+                        s = (XmlNodeList)t.SelectNodes((string)"ListOfStructuredNote/StructuredNote[NoteID = 6]/GeneralNote");
+                        if (s.Count > 0)
+                        {
+                            ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).CamposUtil["CDU_GeneralNoteJM"].Valor = s[0].InnerText;
+                        }
+                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).FactorConv = 0;
+
+                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).TipoOperacao =
+                            m_objDocumento.TipoOperacao;
+                    }
+
+                    // Resync the line index with the document's real line count, so a line that
+                    // AdicionaLinha did not add (or one item that added several) does not shift
+                    // later edits. Items with no mapped article leave the count unchanged, so the
+                    // next added line reuses the same index.
+                    linhaCorrigida = Convert.ToInt32(m_objDocumento.Linhas.NumItens);
+                }
+                // Raise any mapping errors from the loop together, before the totals are
+                // calculated.
+                if (Microsoft.VisualBasic.Strings.Len(strErro) > 0)
+                {
+                    throw new ExpectedException(3000, "_ConstroiDocumentoDEBITNOTE", strErro);
+                }
+                // Totals are calculated only after all lines are in place and no errors were
+                // collected.
+                m_objErpBSO.Vendas.Documentos.CalculaValoresTotais((VndBE100.VndBEDocumentoVenda)m_objDocumento);
+                s = null;
+                x = null;
+                t = null;
+            }
+            catch
+            {
+                throw;
+            }
+        }
+    }
+}
