@@ -141,10 +141,6 @@ namespace EVTEVIO
 
 
 
-    public interface IBEMapUnidade
-    {
-    }
-
     [ClassInterface(ClassInterfaceType.None)]
     [Guid("7706C881-74D3-48BC-BDDE-9CB85988608A")]
     [ComVisible(true)]

@@ -10,6 +10,26 @@ namespace EVTEVIO
 	public partial class BSFormato
 	{
 		/// <summary>
+		/// The next order-request number: the last number in TDU_TTE_LIMITES_CRP plus one, or "" when
+		/// that passes the table's limit (or the table holds no row). The counter is not written here;
+		/// the caller writes it back.
+		/// </summary>
+		private string AtribuiCodigoParaReferencia()
+		{
+			StdBE100.StdBELista objLista = m_objErpBSO.Consulta("SELECT CDU_UltimoNumero, CDU_LimiteMaximo FROM TDU_TTE_LIMITES_CRP");
+			if (objLista == null || objLista.NumLinhas() == 0)
+			{
+				return "";
+			}
+			long lngNumero = (long)m_objErpBSO.DSO.Plat.Utils.FDbl(objLista.Valor("CDU_UltimoNumero")) + 1;
+			if (lngNumero > m_objErpBSO.DSO.Plat.Utils.FDbl(objLista.Valor("CDU_LimiteMaximo")))
+			{
+				return "";
+			}
+			return lngNumero.ToString(System.Globalization.CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>
 		/// Fills objXmlDoc from the OrderRequest template and the current sales document. Returns
 		/// true on success; on any failure returns false with the exception message in strErros, so
 		/// callers must check the result rather than expect an exception.

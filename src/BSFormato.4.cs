@@ -485,6 +485,96 @@ namespace EVTEVIO
 
 
         /// <summary>
+        /// Matches the message's item lines to ERP articles as the import builders do
+        /// (DaArtigoAssociado). Each article that matches none goes into colArtigosXML, keyed by the
+        /// partner's first reference (buyer, seller, then EAN) with its description. Returns true
+        /// when every article matched.
+        /// </summary>
+        public bool ValidaArtigosXML(string strB2BTipoDoc, string strXmlDoc, string strTipoEntidade, string strEntidade, ref PrimaveraOrderedDictionary colArtigosXML)
+        {
+            XmlDocument objXmlDoc = new XmlDocument();
+            XmlNodeList objXmlItens = null;
+            string strPrefixo = "";
+            string strFormato = "eTrans";
+            bool blnUsaArtigoEntidade = false;
+            bool blnTodos = true;
+
+            try
+            {
+                objXmlDoc.LoadXml(strXmlDoc);
+            }
+            catch (Exception)
+            {
+                throw new ExpectedException(3000, "_ValidaArtigosXML", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13835, "GCP"));
+            }
+
+            // Each message type keeps its items, and the part numbers inside them, at its own path.
+            switch (strB2BTipoDoc)
+            {
+                case "402":
+                    objXmlItens = objXmlDoc.SelectNodes("/Order/OrderDetail/ListOfItemDetail/ItemDetail");
+                    strPrefixo = "BaseItemDetail/";
+                    break;
+                case "406":
+                    objXmlItens = objXmlDoc.SelectNodes("/ChangeOrder/ChangeOrderDetail/ListOfChangeOrderItemDetail/ChangeOrderItemDetail/ItemDetailChanges/ItemDetail");
+                    strPrefixo = "BaseItemDetail/";
+                    break;
+                case "701":
+                    objXmlItens = objXmlDoc.SelectNodes("/SalesReport/SalesReportDetail/ListOfItemDetail/ItemDetail");
+                    strPrefixo = "BaseItemDetail/";
+                    break;
+                case "405":
+                    objXmlItens = objXmlDoc.SelectNodes("/GoodsReceipt/GoodsReceiptDetail/ListOfGoodsReceiptItemDetail/GoodsReceiptItemDetail");
+                    break;
+                case "380":
+                case "381":
+                case "383":
+                case "384":
+                    objXmlItens = objXmlDoc.SelectNodes("/Invoice/InvoiceDetail/ListOfInvoiceItemDetail/InvoiceItemDetail");
+                    strPrefixo = "InvoiceBaseItemDetail/";
+                    break;
+                default:
+                    throw new ExpectedException(3000, "_ValidaArtigosXML", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13959, "GCP"), new object[] { strB2BTipoDoc }));
+            }
+
+            if (colArtigosXML == null)
+            {
+                colArtigosXML = new PrimaveraOrderedDictionary();
+            }
+
+            blnUsaArtigoEntidade = m_objErpBSO.DSO.Plat.Utils.FBool(modBSFormatoFuncoes.DaValorAtributoComunicacaoEntidade(m_objErpBSO, ref strFormato, strTipoEntidade, strEntidade, "B2BUtilArtigosParceiro"));
+
+            foreach (XmlNode objXmlItem in objXmlItens)
+            {
+                string strComprador = DaTextoNo(objXmlItem, strPrefixo + "ItemIdentifiers/PartNumbers/BuyerPartNumber/PartNum/PartID");
+                string strVendedor = DaTextoNo(objXmlItem, strPrefixo + "ItemIdentifiers/PartNumbers/SellerPartNumber/PartNum/PartID");
+                string strEAN = DaTextoNo(objXmlItem, strPrefixo + "ItemIdentifiers/PartNumbers/StandardPartNumber/ProductIdentifierCoded/ProductIdentifier");
+                string strErros = "";
+                string strReferencia = Strings.Len(strComprador) > 0 ? strComprador : (Strings.Len(strVendedor) > 0 ? strVendedor : strEAN);
+
+                if (Strings.Len(DaArtigoAssociado(strComprador, ref strVendedor, ref strEAN, blnUsaArtigoEntidade, ref strErros, strTipoEntidade, strEntidade)) == 0)
+                {
+                    blnTodos = false;
+                    if (!colArtigosXML.Contains(strReferencia))
+                    {
+                        colArtigosXML.Add(strReferencia, DaTextoNo(objXmlItem, strPrefixo + "ItemIdentifiers/ItemDescription"));
+                    }
+                }
+            }
+
+            return blnTodos;
+        }
+
+        /// <summary>
+        /// The text of the first node at the path under objXmlNo, or "" when there is none.
+        /// </summary>
+        private static string DaTextoNo(XmlNode objXmlNo, string strXPath)
+        {
+            XmlNode objXmlNoTexto = objXmlNo.SelectSingleNode(strXPath);
+            return objXmlNoTexto == null ? "" : objXmlNoTexto.InnerText;
+        }
+
+        /// <summary>
         /// The explicit interface member forwards to the class's own ValidaArtigosXML. The catch
         /// rethrows unchanged.
         /// </summary>

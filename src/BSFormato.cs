@@ -74,8 +74,10 @@ namespace EVTEVIO
 	public partial class BSFormato : ITTEBS100.ITTEBSTransB2BXml
 	{
 		private ErpBS100.ErpBusinessService m_objErpBSO;
-		private object m_objDocumento;
+		private dynamic m_objDocumento;
 		private BEMapUnidades m_MapUnidades = new BEMapUnidades();
+		// Line numbers already taken in the document being built (see DaB2BNumLinhaOrig).
+		private Primavera.Platform.Collections.PrimaveraOrderedDictionary m_ColNumLinha = new Primavera.Platform.Collections.PrimaveraOrderedDictionary();
 
 		~BSFormato()
 		{

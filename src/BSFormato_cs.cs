@@ -133,6 +133,22 @@ namespace EVTEVIO
 			return functionReturnValue;
 		}
 
+		/// <summary>
+		/// The Base64 of a text in ISO-8859-1, the encoding that the EMessage's DocumentData declares.
+		/// </summary>
+		private string Base64Codifica(string strTexto)
+		{
+			return Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(strTexto));
+		}
+
+		/// <summary>
+		/// The text behind an EMessage's Base64 DocumentData, read as ISO-8859-1.
+		/// </summary>
+		private string Base64Descodifica(string strBase64)
+		{
+			return System.Text.Encoding.GetEncoding("ISO-8859-1").GetString(Convert.FromBase64String(strBase64));
+		}
+
 		private bool VerificaCDUs(string strB2BTipoDoc)
 		{
 			bool functionReturnValue = false;

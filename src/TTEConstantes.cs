@@ -526,7 +526,8 @@ namespace EVTEVIO
       ActosIsolados = 3,              //3 - (Actos Isolados)
       OutrosRegimes = 4,              //4 - (Outros Regimes)
       Isento = 5,                     //5 - (Isento)
-      TaxFree = 6                     // 6 - (Tax Free)
+      TaxFree = 6,                    // 6 - (Tax Free)
+      Intracomunitario = 7            // 7 - (Intracomunitário)
     }
 
     internal enum EnumMetodosFACeUserExitDisponiveis : int

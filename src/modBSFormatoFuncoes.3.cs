@@ -8,6 +8,14 @@ namespace EVTEVIO
 {
     internal static partial class modBSFormatoFuncoes
     {
+        /// <summary>
+        /// Current-account document types as DaTipoDocCCModulo returns them.
+        /// </summary>
+        internal static class EnumTipoDocCCModulo
+        {
+            // A settlement document type, whose user fields are those of the settlements.
+            internal const int _TipoDocCC_PendentesRv = TTEConstantes.TIPODOCCC_LIQUIDACAO;
+        }
 
         /// <summary>
         /// Returns 0 for sales and purchase documents and for any document type missing from the

@@ -15,7 +15,7 @@ namespace EVTEVIO
 		/// base description. Entity type "C" is a customer and "F" a supplier; any other code
 		/// leaves objTerceiro null and uses the base description.
 		/// </summary>
-		internal static string DaDescricaoArtigoIdioma(ErpBS Motor, string strTipoEntidade, string strEntidade, string strArtigo)
+		internal static string DaDescricaoArtigoIdioma(ErpBusinessService Motor, string strTipoEntidade, string strEntidade, string strArtigo)
 		{
 			string result = null;
 			StdBECampos objTerceiro = null;
@@ -75,7 +75,7 @@ namespace EVTEVIO
 		}
 
 		//Carrega um StdBELista com os valores de IEC definidos no documento
-		internal static StdBELista DaListaHistorioIEC(ErpBS Motor, string strEntidade, string strFilial, string strTipoDoc, string strSerie, int lngNumDoc, Byte btArredondamento)
+		internal static StdBELista DaListaHistorioIEC(ErpBusinessService Motor, string strEntidade, string strFilial, string strTipoDoc, string strSerie, int lngNumDoc, Byte btArredondamento)
 		{
 			// Placeholders @1@..@6@ are filled by Formata in array order: number, entity, series,
 			// type, branch, rounding. Each line is rounded before summing, so with 2 decimals
@@ -86,7 +86,7 @@ namespace EVTEVIO
 			strSQL = Motor.DSO.Plat.Strings.Formata(strSQL, new object[] {lngNumDoc, strEntidade?.Replace("'", "''"), strSerie?.Replace("'", "''"), strTipoDoc?.Replace("'", "''"), strFilial?.Replace("'", "''"), btArredondamento});
 			return Motor.Consulta(strSQL);
 		}
-		internal static string DaRegimeIva(ErpBS Motor, string modulo, dynamic objDoc)
+		internal static string DaRegimeIva(ErpBusinessService Motor, string modulo, dynamic objDoc)
 		{
 			string result = String.Empty;
 			if (objDoc != null)
@@ -94,13 +94,13 @@ namespace EVTEVIO
 				// Regimes not listed here return an empty string, as does a null document.
 				switch (DaRegimeIvaCalculoBE(Motor, modulo, objDoc))
 					{
-						case TTEConstantes.EnumRegimeFiscal.Extracomunitario: 
+						case TTEConstantes.EnumRegimeFiscal.Externo: 
 							result = Motor.Base.Params.CodigoIvaExterno; 
 							break;
-						case TTEConstantes.EnumRegimeFiscal.UE: 
+						case TTEConstantes.EnumRegimeFiscal.Intracomunitario: 
 							result = Motor.Base.Params.CodigoIvaIntracom; 
 							break;
-						case TTEConstantes.EnumRegimeFiscal.Exento: 
+						case TTEConstantes.EnumRegimeFiscal.NacionalIsentoIva: 
 							result = Motor.Base.Params.CodigoIvaIsento; 
 							break;
 					}

@@ -77,7 +77,7 @@ namespace EVTEVIO
                     case TTEConstantes.EnumRegimesIva.Intracomunitario:
                         DaRegimeIvaCalculoBE = TTEConstantes.EnumRegimeFiscal.Intracomunitario;
                         break;
-                    case TTEConstantes.EnumRegimesIva.MercadoExternoTaxFree:
+                    case TTEConstantes.EnumRegimesIva.TaxFree:
                         DaRegimeIvaCalculoBE = TTEConstantes.EnumRegimeFiscal.MercadoExternoTaxFree;
                         break;
 

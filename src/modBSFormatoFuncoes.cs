@@ -7,11 +7,10 @@ using ErpBS100;
 using System.Windows.Forms;
 using TesBE100;
 using PrimaveraSupportNetSupport.PInvoke.SafeNative;
-using ErpBusinessService = ErpBS100.ErpBS;
 
 namespace EVTEVIO
 {
-    static class modBSFormatoFuncoes
+    static partial class modBSFormatoFuncoes
     {
         /// <summary>
         /// Builds the identifier as "TipoDoc Serie/NumDoc", with the branch prefixed when branch
