@@ -193,10 +193,10 @@ namespace EVTEVIO
                     GetStringFromDate = dtMyDate.ToString("yyyyMMddHHmmss");
                     break;
                 case enuXMLDateFormat.AAAA_MM_DD_T_HH_MM_SS:
-                    GetStringFromDate = UpgradeHelpers.Helpers.StringsHelper.Format(dtMyDate, "yyyy-MM-ddTHH:MM:ss");
+                    GetStringFromDate = UpgradeHelpers.Helpers.StringsHelper.Format(dtMyDate, "yyyy-MM-ddTHH:mm:ss");
                     break;
                 case enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000:
-                    GetStringFromDate = UpgradeHelpers.Helpers.StringsHelper.Format(dtMyDate, "yyyyMMddTHH:MM:ss+00:00");
+                    GetStringFromDate = UpgradeHelpers.Helpers.StringsHelper.Format(dtMyDate, "yyyyMMddTHH:mm:ss+00:00");
                     break;
                 case enuXMLDateFormat.HH_MM:
                     GetStringFromDate = dtMyDate.ToString("HH:mm");
