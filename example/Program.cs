@@ -212,7 +212,7 @@ public static class Anfitriao
                     }
                 }
             }
-            else if (valor != null && Convert.ToString(valor) != "")
+            else if (valor != null && Convert.ToString(valor) != "" && !(valor is double n && n == 0 || valor is int i && i == 0))
             {
                 texto.AppendLine(margem + p.Name + ": " + Valor(valor));
             }

@@ -34,7 +34,7 @@ INSERT INTO ArtigosClientes (Artigo, Cliente, ReferenciaCli, CDU_CodBarrasEntida
 
 INSERT INTO DocumentosVenda (Documento, Descricao, TipoDocumento, PagarReceber, CDU_TipoDocumentoJM) VALUES
  ('ENC', 'Encomenda de cliente', 2, 'R', NULL), ('GR', 'Guia de remessa', 3, 'R', NULL),
- ('FA', 'Fatura', 4, 'R', 'INV'), ('NC', 'Nota de credito', 4, 'P', 'CRN');
+ ('FA', 'Fatura', 4, 'R', 'CommercialInvoice'), ('NC', 'Nota de credito', 4, 'P', 'CreditNoteGoodsAndServices');
 INSERT INTO DocumentosCompra (Documento, Descricao, TipoDocumento, PagarReceber) VALUES ('VFA', 'Fatura de fornecedor', 4, 'P'), ('VNC', 'Nota de credito de fornecedor', 4, 'R');
 INSERT INTO DocumentosCCT (Documento, Descricao, TipoDocumento, Natureza) VALUES ('RE', 'Recibo', 3, 'C');
 INSERT INTO DocumentosBancos (Movim, Descricao, CDU_TipoPagamentoJM, CDU_ContaCaixaJM) VALUES ('TRFR', 'Transferencia recebida', 'TRF', NULL);

@@ -25,7 +25,16 @@ namespace ErpBS100
             using (DbDataReader leitor = cmd.ExecuteReader())
             {
                 DataTable tabela = new DataTable();
-                tabela.Load(leitor);
+                for (int i = 0; i < leitor.FieldCount; i++)
+                {
+                    tabela.Columns.Add(leitor.GetName(i), typeof(object));
+                }
+                while (leitor.Read())
+                {
+                    object[] linha = new object[leitor.FieldCount];
+                    leitor.GetValues(linha);
+                    tabela.Rows.Add(linha);
+                }
                 return tabela;
             }
         }
