@@ -227,15 +227,15 @@ namespace EVTEVIO
         }
 
         /// <summary>
-        /// The first node at the path under objXmlNo; a template without it stops the build with the
-        /// given message.
+        /// The first node at the path under objXmlNo; without it the build stops with the given
+        /// message, raised from strOrigem.
         /// </summary>
-        private XmlNode DaNoXml(XmlNode objXmlNo, string strXPath, int intRecurso)
+        private XmlNode DaNoXml(XmlNode objXmlNo, string strXPath, int intRecurso, string strOrigem = "_ConstroiXmlINVOICE")
         {
             XmlNodeList objXmlNos = objXmlNo.SelectNodes(strXPath);
             if (objXmlNos.Count == 0)
             {
-                throw new ExpectedException(3000, "_ConstroiXmlINVOICE", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(intRecurso, "GCP"));
+                throw new ExpectedException(3000, strOrigem, m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(intRecurso, "GCP"));
             }
             return objXmlNos.Item(0);
         }

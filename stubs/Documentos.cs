@@ -21,6 +21,11 @@ namespace StdBE100
         {
             return Lista[index - 1];
         }
+
+        public void Remove(int index)
+        {
+            Lista.RemoveAt(index - 1);
+        }
     }
 
     public class CargaDescargaErp
@@ -71,6 +76,8 @@ namespace StdBE100
         public string VersaoAssinatura { get; set; }
         public string Certificado { get; set; }
         public int Arredondamento { get; set; } = 2;
+        public string RegimeIva { get; set; }
+        public int EspacoFiscal { get; set; }
         public string TipoOperacao { get; set; }
         public double TotalIva { get; set; }
         public double TotalEcotaxa { get; set; }
@@ -94,8 +101,6 @@ namespace VndBE100
         public double DescEntidade { get; set; }
         public string AbvtApl { get; set; }
         public string Documento { get; set; }
-        public string RegimeIva { get; set; }
-        public int EspacoFiscal { get; set; }
     }
 
     /// <summary>The sales documents list; the plug-in only tests for this type.</summary>

@@ -2,9 +2,9 @@
 -- code and SQL reach. The plug-in's own user fields (CDU_*) are added by its own script (src/EVTEVIO.sql).
 CREATE TABLE Empresa (CodEmp NVARCHAR(15), Nome NVARCHAR(100), Morada NVARCHAR(100), CodPostal NVARCHAR(20), CodPostalLocal NVARCHAR(50), CodigoGLN NVARCHAR(13), LocalizacaoSede INT DEFAULT 0, Filial NVARCHAR(3) DEFAULT '000', LicencaDeFilial BIT DEFAULT 0, MoedaBase NVARCHAR(3) DEFAULT 'EUR', CambioMAlt FLOAT DEFAULT 1, CambioMBase FLOAT DEFAULT 1, CodigoIvaIsento NVARCHAR(2), CodigoIvaIntracom NVARCHAR(2), CodigoIvaExterno NVARCHAR(2), EnderecoMail NVARCHAR(100), ContaRecebimento NVARCHAR(15));
 
-CREATE TABLE Clientes (Cliente NVARCHAR(12) PRIMARY KEY, Nome NVARCHAR(100), CodigoGLN NVARCHAR(13), Moeda NVARCHAR(3), Idioma NVARCHAR(5), UtilizaIdioma BIT DEFAULT 0, RubricaRecebimentos NVARCHAR(15));
-CREATE TABLE Fornecedores (Fornecedor NVARCHAR(12) PRIMARY KEY, Nome NVARCHAR(100), CodigoGLN NVARCHAR(13), Moeda NVARCHAR(3), Idioma NVARCHAR(5), UtilizaIdioma BIT DEFAULT 0, RubricaRecebimentos NVARCHAR(15));
-CREATE TABLE OutrosTerceiros (Terceiro NVARCHAR(12), TipoEntidade NVARCHAR(1), Nome NVARCHAR(100), CodigoGLN NVARCHAR(13), Moeda NVARCHAR(3), Pais NVARCHAR(2), RubricaRecebimentos NVARCHAR(15), PRIMARY KEY (Terceiro, TipoEntidade));
+CREATE TABLE Clientes (Cliente NVARCHAR(12) PRIMARY KEY, Nome NVARCHAR(100), CodigoGLN NVARCHAR(13), Moeda NVARCHAR(3), Idioma NVARCHAR(5), UtilizaIdioma BIT DEFAULT 0, RubricaRecebimentos NVARCHAR(15), RegimeIva NVARCHAR(25) DEFAULT 'Normal', EspacoFiscal INT DEFAULT 0);
+CREATE TABLE Fornecedores (Fornecedor NVARCHAR(12) PRIMARY KEY, Nome NVARCHAR(100), CodigoGLN NVARCHAR(13), Moeda NVARCHAR(3), Idioma NVARCHAR(5), UtilizaIdioma BIT DEFAULT 0, RubricaRecebimentos NVARCHAR(15), RegimeIva NVARCHAR(25) DEFAULT 'Normal', EspacoFiscal INT DEFAULT 0);
+CREATE TABLE OutrosTerceiros (Terceiro NVARCHAR(12), TipoEntidade NVARCHAR(1), Nome NVARCHAR(100), CodigoGLN NVARCHAR(13), Moeda NVARCHAR(3), Pais NVARCHAR(2), RubricaRecebimentos NVARCHAR(15), RegimeIva NVARCHAR(25) DEFAULT 'Normal', EspacoFiscal INT DEFAULT 0, PRIMARY KEY (Terceiro, TipoEntidade));
 CREATE TABLE MoradasAlternativasClientes (Cliente NVARCHAR(12), MoradaAlternativa NVARCHAR(10), Morada NVARCHAR(100));
 
 CREATE TABLE Artigo (Artigo NVARCHAR(48) PRIMARY KEY, Descricao NVARCHAR(100), CodBarras NVARCHAR(48), UnidadeBase NVARCHAR(5), Iva NVARCHAR(2), SujeitoEcotaxa BIT DEFAULT 0, EcoValor FLOAT DEFAULT 0, Residuo NVARCHAR(10));
@@ -26,7 +26,7 @@ CREATE TABLE DocumentosInternos (Documento NVARCHAR(5) PRIMARY KEY, Descricao NV
 CREATE TABLE DocumentosBancos (Movim NVARCHAR(5) PRIMARY KEY, Descricao NVARCHAR(50));
 CREATE TABLE FluxosVenda (Fluxo NVARCHAR(10) PRIMARY KEY, Descricao NVARCHAR(50));
 
-CREATE TABLE CabecDoc (Id NVARCHAR(38) PRIMARY KEY, Filial NVARCHAR(3) DEFAULT '000', TipoDoc NVARCHAR(5), Serie NVARCHAR(5), NumDoc INT, TipoEntidade NVARCHAR(1), Entidade NVARCHAR(12), Data DATETIME, DataHoraCarga DATETIME, DataHoraDescarga DATETIME, Referencia NVARCHAR(50), Requisicao NVARCHAR(50), Moeda NVARCHAR(3), Documento NVARCHAR(60), Arredondamento INT DEFAULT 2);
+CREATE TABLE CabecDoc (Id NVARCHAR(38) PRIMARY KEY, Filial NVARCHAR(3) DEFAULT '000', TipoDoc NVARCHAR(5), Serie NVARCHAR(5), NumDoc INT, TipoEntidade NVARCHAR(1), Entidade NVARCHAR(12), Data DATETIME, DataHoraCarga DATETIME, DataHoraDescarga DATETIME, Referencia NVARCHAR(50), Requisicao NVARCHAR(50), Moeda NVARCHAR(3), Documento NVARCHAR(60), Arredondamento INT DEFAULT 2, RegimeIva NVARCHAR(25) DEFAULT 'Normal', EspacoFiscal INT DEFAULT 0);
 CREATE TABLE CabecDocStatus (IdCabecDoc NVARCHAR(38) PRIMARY KEY, Anulado BIT DEFAULT 0, Estado NVARCHAR(1) DEFAULT 'P');
 CREATE TABLE LinhasDoc (Id NVARCHAR(38) PRIMARY KEY, IdCabecDoc NVARCHAR(38), NumLinha INT, Artigo NVARCHAR(48), TipoLinha NVARCHAR(2) DEFAULT '10', Descricao NVARCHAR(100), Quantidade FLOAT DEFAULT 0, Unidade NVARCHAR(5), PrecUnit FLOAT DEFAULT 0, CodIva NVARCHAR(2), TaxaIva FLOAT DEFAULT 0, B2BNumLinhaOrig INT DEFAULT 0, Lote NVARCHAR(20), TotalIEC FLOAT DEFAULT 0);
 CREATE TABLE LinhasDocStatus (IdLinhasDoc NVARCHAR(38) PRIMARY KEY, QuantTrans FLOAT DEFAULT 0);

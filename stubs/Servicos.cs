@@ -63,13 +63,15 @@ namespace ErpBS100
             doc.TotalDocumento = Math.Round(merc, doc.Arredondamento, MidpointRounding.AwayFromZero) + doc.TotalIva + doc.TotalEcotaxa;
         }
 
-        /// <summary>The entity's currency, else the company's; amounts to 2 decimals.</summary>
+        /// <summary>The entity's currency (else the company's) and VAT regime; amounts to 2 decimals.</summary>
         internal static void PreencheDadosRelacionados<TLinha>(BaseDados bd, DocumentoErp<TLinha> doc) where TLinha : LinhaDocumentoErp
         {
             string tabela = doc.TipoEntidade == "C" ? "Clientes WHERE Cliente" : doc.TipoEntidade == "F" ? "Fornecedores WHERE Fornecedor" : "OutrosTerceiros WHERE Terceiro";
-            DataTable t = bd.Le("SELECT Moeda FROM " + tabela + " = @p0", doc.Entidade);
-            object moeda = t.Rows.Count == 0 ? null : BaseDados.Limpo(t.Rows[0][0]);
-            doc.Moeda = Convert.ToString(moeda ?? ErpContexto.Empresa(bd, "MoedaBase"));
+            DataTable t = bd.Le("SELECT Moeda, RegimeIva, EspacoFiscal FROM " + tabela + " = @p0", doc.Entidade);
+            DataRow entidade = t.Rows.Count == 0 ? null : t.Rows[0];
+            doc.Moeda = Convert.ToString(BaseDados.Limpo(entidade?["Moeda"]) ?? ErpContexto.Empresa(bd, "MoedaBase"));
+            doc.RegimeIva = Convert.ToString(BaseDados.Limpo(entidade?["RegimeIva"]) ?? "Normal");
+            doc.EspacoFiscal = Convert.ToInt32(BaseDados.Limpo(entidade?["EspacoFiscal"]) ?? 0);
             doc.Arredondamento = 2;
         }
 
@@ -167,7 +169,9 @@ namespace ErpBS100
                 Requisicao = Convert.ToString(BaseDados.Limpo(cab["Requisicao"])),
                 Moeda = Convert.ToString(cab["Moeda"]),
                 Documento = Convert.ToString(BaseDados.Limpo(cab["Documento"])),
-                Arredondamento = Convert.ToInt32(cab["Arredondamento"])
+                Arredondamento = Convert.ToInt32(cab["Arredondamento"]),
+                RegimeIva = Convert.ToString(cab["RegimeIva"]),
+                EspacoFiscal = Convert.ToInt32(cab["EspacoFiscal"])
             };
             if (!(cab["DataHoraCarga"] is DBNull))
             {
