@@ -257,8 +257,6 @@ namespace EVTEVIO
 						try
 						{
 							// A fresh copy of the line template is loaded for every line.
-							// Appending its DocumentElement below detaches it from
-							// objXmlComponent, so the document cannot be reused.
 							objXmlComponent.Load(m_objErpBSO.DSO.Plat.RegistryPrimavera.DaPercursoConfigEx(m_objErpBSO.Contexto.Instancia) + "TTE\\" + "OrderRequestJM.Line.Template.xml");
 						}
 						catch (System.Exception)
@@ -435,8 +433,9 @@ namespace EVTEVIO
 						// Every line refers to package 1.
 						objXmlNodeList.Item(0).InnerText = "1";
 
-						// Passar a linha do item no Xml
-						objXmlNodeList2.Item(0).AppendChild(objXmlComponent.DocumentElement);
+						// Passar a linha do item no Xml: the line belongs to objXmlComponent, so it is
+						// imported into the main document before it is appended
+						objXmlNodeList2.Item(0).AppendChild(objXmlDoc.ImportNode(objXmlComponent.DocumentElement, true));
 					}
 				}
 

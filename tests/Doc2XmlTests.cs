@@ -88,5 +88,91 @@ namespace EVTEVIO.Tests
                 Assert.Equal("GCP 13833: GCP 13876: SEMGLN", erro.Message);
             }
         }
+
+        [Fact]
+        public void AvisoDeExpedicaoLevaOsValoresDaGuia()
+        {
+            using (Cenario c = new Cenario())
+            {
+                XmlDocument aviso = Le(Exporta(c, "404", "GR", "A", 1));
+
+                Assert.Equal("GR A/1", aviso.SelectSingleNode("/AdvanceShipmentNotice/ASNHeader/ASNNumber/Reference/RefNum").InnerText);
+                Assert.Equal("20261204T07:00:00+00:00", aviso.SelectSingleNode("//ASNIssueDate").InnerText);
+                Assert.Equal("20261205T08:15:00+00:00", aviso.SelectSingleNode("//ASNDates/DeliveryDate").InnerText);
+                Assert.Equal("PO-4500012345", aviso.SelectSingleNode("//ASNOrderNumber/BuyerOrderNumber").InnerText);
+                Assert.Equal("DeliveryNote", aviso.SelectSingleNode("//ASNType/ASNTypeCodedOther").InnerText);
+                Assert.Equal("5600000100004|5601234000009|5600000101001", string.Join("|", new[] { "BuyerParty", "SellerParty", "ShipToParty" }.Select(p => aviso.SelectSingleNode("//OrderParty/" + p + "/Party/PartyID/Identifier/Ident").InnerText)));
+                Assert.Equal("2", aviso.SelectSingleNode("//ASNSummary/NumberOfLines").InnerText);
+                XmlNodeList linhas = aviso.SelectNodes("//ListOfASNItemDetail/ASNItemDetail/ASNBaseItemDetail");
+                Assert.Equal(2, linhas.Count);
+                Assert.Equal("10|DET-3L|24.000|EA|2.000|CT", LinhaAviso(linhas[0]));
+                Assert.Equal("20|BAT-GRANEL|250.000|KGM|250.000|KGM", LinhaAviso(linhas[1]));
+                Assert.Null(linhas[1].SelectSingleNode("ListOfItemReferences"));
+            }
+        }
+
+        private static string LinhaAviso(XmlNode linha)
+        {
+            return string.Join("|", new[] { "LineItemNum/BuyerLineItemNum", "ItemIdentifiers/PartNumbers/SellerPartNumber/PartNum/PartID", "TotalQuantity/Quantity/QuantityValue", "TotalQuantity/Quantity/UnitOfMeasurement/UOMCoded",
+                "ListOfQuantityCoded/QuantityCoded/QuantityValue", "ListOfQuantityCoded/QuantityCoded/UnitOfMeasurement/UOMCoded" }.Select(x => linha.SelectSingleNode(x).InnerText));
+        }
+
+        [Fact]
+        public void AvisoDeExpedicaoDeClienteSemGLNFalha()
+        {
+            using (Cenario c = new Cenario())
+            {
+                Assert.Equal("GCP 13833: GCP 13876: SEMGLN", Assert.Throws<ExpectedException>(() => Exporta(c, "404", "GR", "A", 2)).Message);
+            }
+        }
+
+        private static string UltimoNumero(Cenario c)
+        {
+            return System.Convert.ToString(new Mono.Data.Sqlite.SqliteCommand("SELECT CDU_UltimoNumero FROM TDU_TTE_LIMITES_CRP", c.Conexao).ExecuteScalar());
+        }
+
+        [Fact]
+        public void PropostaDeEncomendaNumeradaPeloContadorQueSoAvancaComDocumentoGravado()
+        {
+            using (Cenario c = new Cenario())
+            {
+                VndBEDocumentoVenda gravada = c.Motor.Vendas.Documentos.EditaID(Anfitriao.IdDocumento(c.Conexao, "ENC", "A", "7"));
+                VndBEDocumentoVenda nova = c.Motor.Vendas.Documentos.EditaID(gravada.ID);
+                nova.ID = "{00000000-0000-0000-0000-000000000001}";
+
+                XmlDocument naoGravada = Le(c.Formato.Doc2Xml("V", nova, "407"));
+                Assert.Equal("1001", naoGravada.SelectSingleNode("//BuyerOrderRequestNumber").InnerText);
+                Assert.Equal("1000", UltimoNumero(c));
+
+                XmlDocument proposta = Le(c.Formato.Doc2Xml("V", gravada, "407"));
+                Assert.Equal("1001", proposta.SelectSingleNode("/OrderRequest/OrderRequestHeader/OrderRequestNumber/BuyerOrderRequestNumber").InnerText);
+                Assert.Equal("1001", UltimoNumero(c));
+                Assert.Equal("1001", c.Motor.Vendas.Documentos.EditaID(gravada.ID).Referencia);
+                Assert.Equal("20261216T08:00:00+00:00", proposta.SelectSingleNode("//OrderDates/RequestedDeliverByDate").InnerText);
+                Assert.Equal("5600000100004|5601234000009|5600000101001", string.Join("|", new[] { "BuyerParty", "SellerParty", "ShipToParty" }.Select(p => proposta.SelectSingleNode("//OrderRequestParty/" + p + "/Party/PartyID/Identifier/Ident").InnerText)));
+                XmlNodeList linhas = proposta.SelectNodes("//ListOfItemDetail/ItemDetail");
+                Assert.Equal(2, linhas.Count);
+                Assert.Equal("1|100234|2.000|CT|12.000|EA", LinhaProposta(linhas[0]));
+                Assert.Equal("2|100990|96.000|EA|1.000|EA", LinhaProposta(linhas[1]));
+                Assert.Equal("2", proposta.SelectSingleNode("//OrderSummary/NumberOfLines").InnerText);
+            }
+        }
+
+        private static string LinhaProposta(XmlNode linha)
+        {
+            return string.Join("|", new[] { "BaseItemDetail/LineItemNum/BuyerLineItemNum", "BaseItemDetail/ItemIdentifiers/PartNumbers/StandardPartNumber/ProductIdentifierCoded/ProductIdentifier", "BaseItemDetail/TotalQuantity/Quantity/QuantityValue",
+                "BaseItemDetail/TotalQuantity/Quantity/UnitOfMeasurement/UOMCoded", "DeliveryDetail/ItemPackagingReference/PackageReference/Quantity/QuantityValue", "DeliveryDetail/ItemPackagingReference/PackageReference/Quantity/UnitOfMeasurement/UOMCoded" }.Select(x => linha.SelectSingleNode(x).InnerText));
+        }
+
+        [Fact]
+        public void PropostaDeEncomendaComOContadorNoLimiteFalha()
+        {
+            using (Cenario c = new Cenario())
+            {
+                c.Sql("UPDATE TDU_TTE_LIMITES_CRP SET CDU_UltimoNumero = CDU_LimiteMaximo");
+                ExpectedException erro = Assert.Throws<ExpectedException>(() => Exporta(c, "407", "ENC", "A", 7));
+                Assert.Equal("GCP 13833: O valor da referência é superior ao limite maximo indicado na tabela TDU_TTE_LIMITES_CRP!", erro.Message);
+            }
+        }
     }
 }
