@@ -88,7 +88,8 @@ namespace EVTEVIO
 
 
 
-                iNumLinha = 0;
+                // The item lines follow the validity-date comment lines already on the document.
+                iNumLinha = Convert.ToInt32(m_objDocumento.Linhas.NumItens);
 
 
 
@@ -183,7 +184,7 @@ namespace EVTEVIO
 
                         // User fields of the new line are initialised for a sales ("V") document
                         // before the values below are written into it.
-                        modBSFormatoFuncoes.InitCDUs(m_objErpBSO, m_objDocumento.Linhas.GetEdita(iNumLinha), Convert.ToString(m_objDocumento.Tipodoc), "V", false);
+                        modBSFormatoFuncoes.InitCDUs(m_objErpBSO, m_objDocumento.Linhas.GetEdita(iNumLinha), "V", Convert.ToString(m_objDocumento.Tipodoc), false);
 
 
                         //Preenche dados linha CDU

@@ -91,11 +91,11 @@ namespace EVTEVIO
                     // case-insensitively in the current culture.
                     if (!(Assinatura.IndexOf("Processado por programa certificado", StringComparison.CurrentCultureIgnoreCase) < 0))
                     {
-                        // Start of the certificate text: the 1-based position two characters after
-                        // the first 'º'. Example: with 'º' at zero-based index 10, IndexOf gives
-                        // 10 and the result is 12. If there is no 'º', IndexOf returns -1 and the
-                        // start becomes 1.
-                        CharAssinaturaDe4 = Convert.ToString(Assinatura.IndexOf('º') + 1 + 1);
+                        // Start of the certificate number: the 1-based position three characters
+                        // after the first 'º', past "º ". Example: with 'º' at zero-based index 10,
+                        // IndexOf gives 10 and the result is 13. If there is no 'º', IndexOf
+                        // returns -1 and the start becomes 2.
+                        CharAssinaturaDe4 = Convert.ToString(Assinatura.IndexOf('º') + 1 + 2);
                         // 1-based position of the first '/' at or after the start, minus one. VB
                         // InStr returns 0 when there is none, which gives -1 here.
                         CharAssinaturaAte4 = Convert.ToString(
@@ -104,12 +104,12 @@ namespace EVTEVIO
                                     double.Parse(CharAssinaturaDe4)),
                                     Assinatura, "/", Microsoft.VisualBasic.CompareMethod.Text) - 1
                             );
-                        // The length is Len(Assinatura) minus CharAssinaturaAte4, capped to the
-                        // characters left from the start, so Substring cannot run past the end.
-                        // Example: for a length of 40, a start of 12 and a '/' at position 20,
-                        // CharAssinaturaAte4 is 19, so the length is min(21, 29) = 21.
-                        m_objDocumento.Certificado = Assinatura.Substring(Convert.ToInt32(double.Parse(CharAssinaturaDe4)) - 1, Math.Min(
-                                Convert.ToInt32(Microsoft.VisualBasic.Strings.Len(Assinatura) - double.Parse(CharAssinaturaAte4)), Assinatura.Length - (Convert.ToInt32(double.Parse(CharAssinaturaDe4)) - 1)));
+                        // The number runs from the start to CharAssinaturaAte4, or to the end of the
+                        // text when no '/' follows. Example: for a start of 13 and a '/' at position
+                        // 17, CharAssinaturaAte4 is 16, so the length is 4 ("nº 1234/AT" gives
+                        // "1234").
+                        m_objDocumento.Certificado = Assinatura.Substring(Convert.ToInt32(double.Parse(CharAssinaturaDe4)) - 1, double.Parse(CharAssinaturaAte4) < 0 ? Assinatura.Length - (Convert.ToInt32(double.Parse(CharAssinaturaDe4)) - 1) :
+                                Convert.ToInt32(double.Parse(CharAssinaturaAte4) - double.Parse(CharAssinaturaDe4) + 1));
                     }
                 }
                 object argt8 = "/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/PartyID/Identifier/Ident";

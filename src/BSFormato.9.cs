@@ -106,18 +106,16 @@ namespace EVTEVIO
 					if (!(strAssinatura.IndexOf("Processado por programa certificado", System.StringComparison.CurrentCultureIgnoreCase) < 0))
 					{
 						
-						// One-based position two characters past the first 'º'. If there is no
-						// 'º', IndexOf gives -1 and this becomes 1, so the extract starts at the
-						// beginning of the signature text.
-						strPosAux1 = (strAssinatura.IndexOf('º') + 1 + 1).ToString();
-						// Position just after the first "/" found from strPosAux1 on. InStr is
-						// one-based and returns 0 when there is no "/", which gives 1.
-						strPosAux2 = (VBasic.Strings.InStr(Convert.ToInt32(Double.Parse(strPosAux1)), strAssinatura, "/", VBasic.CompareMethod.Text) + 1).ToString();
-						// Takes the text from strPosAux1 up to the "/", capped so it cannot run
-						// past the end. Example: with 'º' at index 10 and "/" at one-based
-						// position 20, strPosAux1 is 12 and strPosAux2 is 21. The length is Len
-						// minus 21, and the Math.Min cap keeps Substring in range.
-						m_objDocumento.Certificado = strAssinatura.Substring(Convert.ToInt32(Double.Parse(strPosAux1)) - 1, Math.Min(Convert.ToInt32(VBasic.Strings.Len(strAssinatura) - Double.Parse(strPosAux2)), strAssinatura.Length - (Convert.ToInt32(Double.Parse(strPosAux1)) - 1)));
+						// One-based position three characters past the first 'º', past "º ", where
+						// the certificate number starts.
+						strPosAux1 = (strAssinatura.IndexOf('º') + 1 + 2).ToString();
+						// Position just before the first "/" found from strPosAux1 on. InStr is
+						// one-based and returns 0 when there is no "/", which gives -1.
+						strPosAux2 = (VBasic.Strings.InStr(Convert.ToInt32(Double.Parse(strPosAux1)), strAssinatura, "/", VBasic.CompareMethod.Text) - 1).ToString();
+						// Takes the text from strPosAux1 up to the "/", or to the end when there is
+						// none. Example: with 'º' at index 10 and "/" at one-based position 17,
+						// strPosAux1 is 13 and strPosAux2 is 16: "nº 1234/AT" gives "1234".
+						m_objDocumento.Certificado = strAssinatura.Substring(Convert.ToInt32(Double.Parse(strPosAux1)) - 1, Double.Parse(strPosAux2) < 0 ? strAssinatura.Length - (Convert.ToInt32(Double.Parse(strPosAux1)) - 1) : Convert.ToInt32(Double.Parse(strPosAux2) - Double.Parse(strPosAux1) + 1));
 						
 					}
 				}
