@@ -110,7 +110,7 @@ namespace EVTEVIO
                             objTotalDocumento = PrimaveraSupportNetSupport.PInvoke.SafeNative.u2lpri.Arredonda(double.Parse(modBSFormatoFuncoes.DaXmlValor(xmlNos.Item(0).InnerText)), (short)((dynamic)objDoc).Arredondamento);
                             // The invoice compares the total amount payable against the same net
                             // figure.
-                            dObjTotalDocumento = PrimaveraSupportNetSupport.PInvoke.SafeNative.u2lpri.Arredonda(Convert.ToDouble(((dynamic)objDoc).TotalDocumento) - Convert.ToDouble(((dynamic)objDoc).TotalIva) - Convert.ToDouble(((dynamic)objDoc).TotalEcotaxa), (short)((dynamic)m_objDocumento).Arredondamento);
+                            dObjTotalDocumento = PrimaveraSupportNetSupport.PInvoke.SafeNative.u2lpri.Arredonda(Convert.ToDouble(((dynamic)objDoc).TotalDocumento) - Convert.ToDouble(((dynamic)objDoc).TotalIva) - Convert.ToDouble(((dynamic)objDoc).TotalEcotaxa), (short)((dynamic)objDoc).Arredondamento);
                             if (objTotalDocumento != dObjTotalDocumento)
                             {
                                 strAvisos += m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13956, "GCP"), dObjTotalDocumento, ((dynamic)objDoc).Moeda, objTotalDocumento);

@@ -284,7 +284,7 @@ namespace EVTEVIO
 				}
 				else
 				{
-					if (strTipoEntidade == "V")
+					if (strTipoEntidade == "F")
 					{
 						codeRubrica = UpgradeHelpers.Helpers.ReflectionHelper.GetPrimitiveValue<string>(m_objErpBSO.Base.Fornecedores.DaValorAtributo(strEntidade, "RubricaRecebimentos"));
 					}
