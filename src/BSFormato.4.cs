@@ -488,7 +488,7 @@ namespace EVTEVIO
         /// Matches the message's item lines to ERP articles as the import builders do
         /// (DaArtigoAssociado). Each article that matches none goes into colArtigosXML, keyed by the
         /// partner's first reference (buyer, seller, then EAN) with its description. Returns true
-        /// when every article matched.
+        /// when every article with a reference matched.
         /// </summary>
         public bool ValidaArtigosXML(string strB2BTipoDoc, string strXmlDoc, string strTipoEntidade, string strEntidade, ref PrimaveraOrderedDictionary colArtigosXML)
         {
@@ -552,7 +552,9 @@ namespace EVTEVIO
                 string strErros = "";
                 string strReferencia = Strings.Len(strComprador) > 0 ? strComprador : (Strings.Len(strVendedor) > 0 ? strVendedor : strEAN);
 
-                if (Strings.Len(DaArtigoAssociado(strComprador, ref strVendedor, ref strEAN, blnUsaArtigoEntidade, ref strErros, strTipoEntidade, strEntidade)) == 0)
+                // An item with no reference at all (a change naming only its line) has no article
+                // to associate.
+                if (Strings.Len(strReferencia) > 0 && Strings.Len(DaArtigoAssociado(strComprador, ref strVendedor, ref strEAN, blnUsaArtigoEntidade, ref strErros, strTipoEntidade, strEntidade)) == 0)
                 {
                     blnTodos = false;
                     if (!colArtigosXML.Contains(strReferencia))
