@@ -29,6 +29,7 @@ namespace EVTEVIO
             string strModulo = "";
             string strEntidadeParceiro = "";
             string strQualificador = "";
+            string strCodBarrasEntidade = "";
             bool blnArtigosParceiro = false;
             int intNumLinhas = 0;
             int intArredondamento = 0;
@@ -173,9 +174,10 @@ namespace EVTEVIO
                     if (blnArtigosParceiro)
                     {
                         DaNoXml(objXmlDocLinha, "InvoiceItemDetail/InvoiceBaseItemDetail/ItemIdentifiers/PartNumbers/BuyerPartNumber/PartNum/PartID", 13894).InnerText = m_objErpBSO.DSO.Plat.Utils.FStr(m_objErpBSO.Base.ArtigosClientes.DaValorAtributo(objLinha.Artigo, strEntidadeParceiro, "ReferenciaCli"));
-                        if (Strings.Len(m_objErpBSO.DSO.Plat.Utils.FStr(m_objErpBSO.Base.ArtigosClientes.DaValorAtributo(objLinha.Artigo, strEntidadeParceiro, "CDU_CodBarrasEntidade"))) > 0)
+                        strCodBarrasEntidade = m_objErpBSO.DSO.Plat.Utils.FStr(m_objErpBSO.Base.ArtigosClientes.DaValorAtributo(objLinha.Artigo, strEntidadeParceiro, "CDU_CodBarrasEntidade"));
+                        if (Strings.Len(strCodBarrasEntidade) > 0)
                         {
-                            strValor = m_objErpBSO.DSO.Plat.Utils.FStr(m_objErpBSO.Base.ArtigosClientes.DaValorAtributo(objLinha.Artigo, strEntidadeParceiro, "CDU_CodBarrasEntidade"));
+                            strValor = strCodBarrasEntidade;
                         }
                     }
                     if (Strings.Len(strValor) == 0)

@@ -50,9 +50,10 @@ namespace EVTEVIO.Tests
                 string serie = "";
                 VndBEDocumentoVenda lida = (VndBEDocumentoVenda)c.Formato.Xml2Doc("380", xml, "V", "FA", ref serie, "C", "RETALHO", "");
                 Assert.Equal(2, lida.Linhas.NumItens);
+                VndBEDocumentoVenda exportada = c.Motor.Vendas.Documentos.EditaID(Anfitriao.IdDocumento(c.Conexao, "FA", "A", "130"));
                 for (int i = 1; i <= 2; i++)
                 {
-                    VndBELinhaDocumentoVenda original = c.Motor.Vendas.Documentos.EditaID(Anfitriao.IdDocumento(c.Conexao, "FA", "A", "130")).Linhas.GetEdita(i);
+                    VndBELinhaDocumentoVenda original = exportada.Linhas.GetEdita(i);
                     VndBELinhaDocumentoVenda linha = lida.Linhas.GetEdita(i);
                     Assert.Equal(new object[] { original.Artigo, original.Quantidade, original.Unidade, original.PrecUnit, original.TaxaIva, original.B2BNumLinhaOrig },
                                  new object[] { linha.Artigo, linha.Quantidade, linha.Unidade, linha.PrecUnit, linha.TaxaIva, linha.B2BNumLinhaOrig });
