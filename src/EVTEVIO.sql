@@ -19,7 +19,7 @@ ALTER TABLE LinhasDoc ADD CDU_UMPesoMedioEmbalagem NVARCHAR(5);
 ALTER TABLE LinhasDoc ADD CDU_UnidadeAlternativa NVARCHAR(5);
 ALTER TABLE LinhasDoc ADD CDU_QuantidadeAlternativa FLOAT;
 ALTER TABLE LinhasDoc ADD CDU_FactorConversaoAlternativa FLOAT;
-ALTER TABLE DocumentosVenda ADD CDU_TipoDocumentoJM NVARCHAR(3);
+ALTER TABLE DocumentosVenda ADD CDU_TipoDocumentoJM NVARCHAR(50);
 ALTER TABLE Residuos ADD CDU_Qualificador NVARCHAR(10);
 ALTER TABLE Unidades ADD CDU_UnidadeMedidaJM NVARCHAR(10);
 ALTER TABLE CabecLiq ADD CDU_IdTransB2B NVARCHAR(38);
