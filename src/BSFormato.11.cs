@@ -109,6 +109,7 @@ namespace EVTEVIO
             }
             catch
             {
+                throw;
             }
             return null;
         }

@@ -102,6 +102,7 @@ namespace EVTEVIO
                     // the line added for this item (1-based).
                     iNumLinha = iNumLinha + 1;
                     stArtigo = "";
+                    qtd = 0;
                     stRefCli = "";
                     stRefFor = "";
                     objXmlListNode = objXmlNodeList.Item(i);
@@ -160,7 +161,7 @@ namespace EVTEVIO
 
                         //Preco da Linha do documento
                         objXmlNode = objXmlListNode.SelectNodes("PricingDetail/ListOfPrice/Price/UnitPrice/UnitPriceValue");
-                        PvpOrigem = double.Parse(modBSFormatoFuncoes.DaXmlValor(objXmlNode.Item(0).InnerText));
+                        PvpOrigem = objXmlNode.Count > 0 ? double.Parse(modBSFormatoFuncoes.DaXmlValor(objXmlNode.Item(0).InnerText)) : 0;
                         Pvp = PvpOrigem;
 
                         if (objXmlNode.Count > 0)

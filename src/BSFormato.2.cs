@@ -41,10 +41,8 @@ namespace EVTEVIO
                 s = "";
 
                 // Entity resolution depends on these user-defined fields by name in the SQL below,
-                // so it is refused up front when any of them is not defined. CDU_GLNFornecedor is
-                // checked only on other third parties, although the third search also filters
-                // customers and suppliers by it.
-                if (m_objErpBSO.Base.Clientes.DaDefCamposUtil().Existe("CDU_CodInternoJM") == false || (m_objErpBSO.Base.Clientes.DaDefCamposUtil().Existe("CDU_EntidadeRecebimentoJM") == false || (m_objErpBSO.Base.OutrosTerceiros.DaDefCamposUtil().Existe("CDU_CodInternoJM") == false || m_objErpBSO.Base.OutrosTerceiros.DaDefCamposUtil().Existe("CDU_GLNFornecedor") == false || m_objErpBSO.Base.OutrosTerceiros.DaDefCamposUtil().Existe("CDU_EntidadeRecebimentoJM") == false)))
+                // so it is refused up front when any of them is not defined.
+                if (m_objErpBSO.Base.Clientes.DaDefCamposUtil().Existe("CDU_CodInternoJM") == false || m_objErpBSO.Base.Clientes.DaDefCamposUtil().Existe("CDU_GLNFornecedor") == false || m_objErpBSO.Base.Fornecedores.DaDefCamposUtil().Existe("CDU_CodInternoJM") == false || m_objErpBSO.Base.Fornecedores.DaDefCamposUtil().Existe("CDU_GLNFornecedor") == false || (m_objErpBSO.Base.Clientes.DaDefCamposUtil().Existe("CDU_EntidadeRecebimentoJM") == false || (m_objErpBSO.Base.OutrosTerceiros.DaDefCamposUtil().Existe("CDU_CodInternoJM") == false || m_objErpBSO.Base.OutrosTerceiros.DaDefCamposUtil().Existe("CDU_GLNFornecedor") == false || m_objErpBSO.Base.OutrosTerceiros.DaDefCamposUtil().Existe("CDU_EntidadeRecebimentoJM") == false)))
                 {
                     throw new Primavera.Platform.Exceptions.ExpectedException(3000, "TTEBSTransB2BXml.DaReferenciaDocumento", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13854, "GCP"));
                 }
@@ -79,7 +77,7 @@ namespace EVTEVIO
 
                         // For orders coded SRV the buyer GLN also acts as the contract GLN. Other
                         // orders take it from the ship-to party.
-                        switch (Convert.ToString(XmlDoc.SelectSingleNode("/Order/OrderHeader/OrderType/OrderTypeCodedOther").InnerText))
+                        switch (Convert.ToString(XmlDoc.SelectSingleNode("/Order/OrderHeader/OrderType/OrderTypeCodedOther")?.InnerText))
                         {
                             case "SRV":
                                 GLNContratoClie = GLNEntidade;
@@ -330,11 +328,10 @@ namespace EVTEVIO
                         // The third search adds the seller GLN, compared with CDU_GLNFornecedor,
                         // to the conditions of the second. It tells apart entities that share the
                         // same receiving or internal code but deal with different suppliers.
-                        // Document type 701 is not in this list, so here it takes the default
-                        // branch.
                         case "385":
                         case "383":
                         case "381":
+                        case "701":
 
                             Sql = "";
                             Sql = Sql + "SELECT C.Cliente AS Entidade " + "\r\n";

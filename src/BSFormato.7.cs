@@ -94,6 +94,7 @@ namespace EVTEVIO
 				// by AdicionaLinha do not misalign the GetEdita calls.
 				NumLinhas++;
 				StrArtigo = "";
+				DblQuantidade = 0;
 				StrEntRef = "";
 				StrArtRef = "";
 				StrArtCli = "";
@@ -132,8 +133,7 @@ namespace EVTEVIO
 				{
 					//Leitura da Quantidade
 					objXmlNos = objXmlNo.SelectNodes("QuantityReceived/Quantity/QuantityValue");
-					// When QuantityValue is absent, DblQuantidade keeps the value from the
-					// previous item (0 for the first), since it is not reset per item.
+					// When QuantityValue is absent, the line is added with quantity 0.
 					if (objXmlNos.Count > 0)
 					{
 						DblQuantidade = double.Parse(modBSFormatoFuncoes.DaXmlValor(objXmlNos.Item(0).InnerText));

@@ -440,6 +440,10 @@ namespace EVTEVIO
 				myXMLNodeList = null;
 				myXMLDocument = null;
 			}
+			catch (ExpectedException)
+			{
+				throw;
+			}
 			catch
 			{
 			}

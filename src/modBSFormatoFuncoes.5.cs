@@ -12,8 +12,8 @@ namespace EVTEVIO
 	{
 		/// <summary>
 		/// Returns the item's description in the third party's language, falling back to the item's
-		/// base description. Entity type "C" is a customer and "F" a supplier; any other code
-		/// leaves objTerceiro null and uses the base description.
+		/// base description. Entity type "C" is a customer, "F" a supplier and "O", "R", "D", "I" other
+		/// third parties; any other code leaves objTerceiro null and uses the base description.
 		/// </summary>
 		internal static string DaDescricaoArtigoIdioma(ErpBusinessService Motor, string strTipoEntidade, string strEntidade, string strArtigo)
 		{
@@ -34,21 +34,19 @@ namespace EVTEVIO
 						break;
 					case "O" : 
                         
-						// Other third-party types request only "Pais", so objTerceiro["Idioma"]
-						// below is read from a field that was never requested.
-						objTerceiro = Motor.Base.OutrosTerceiros.DaValorAtributos(strEntidade, "O", new string[] {"Pais"});
+						objTerceiro = Motor.Base.OutrosTerceiros.DaValorAtributos(strEntidade, "O", new string[] {"Idioma"});
 						break;
 					case "R" : 
                         
-						objTerceiro = Motor.Base.OutrosTerceiros.DaValorAtributos(strEntidade, "R", new string[] {"Pais"});
+						objTerceiro = Motor.Base.OutrosTerceiros.DaValorAtributos(strEntidade, "R", new string[] {"Idioma"});
 						break;
 					case "D" : 
                         
-						objTerceiro = Motor.Base.OutrosTerceiros.DaValorAtributos(strEntidade, "D", new string[] {"Pais"});
+						objTerceiro = Motor.Base.OutrosTerceiros.DaValorAtributos(strEntidade, "D", new string[] {"Idioma"});
 						break;
 					case "I" : 
                         
-						objTerceiro = Motor.Base.OutrosTerceiros.DaValorAtributos(strEntidade, "I", new string[] {"Pais"});
+						objTerceiro = Motor.Base.OutrosTerceiros.DaValorAtributos(strEntidade, "I", new string[] {"Idioma"});
 						break;
 				}
 				if (objTerceiro != null)

@@ -4,7 +4,7 @@ CREATE TABLE Empresa (CodEmp NVARCHAR(15), Nome NVARCHAR(100), Morada NVARCHAR(1
 
 CREATE TABLE Clientes (Cliente NVARCHAR(12) PRIMARY KEY, Nome NVARCHAR(100), CodigoGLN NVARCHAR(13), Moeda NVARCHAR(3), Idioma NVARCHAR(5), UtilizaIdioma BIT DEFAULT 0, RubricaRecebimentos NVARCHAR(15), RegimeIva NVARCHAR(25) DEFAULT 'Normal', EspacoFiscal INT DEFAULT 0);
 CREATE TABLE Fornecedores (Fornecedor NVARCHAR(12) PRIMARY KEY, Nome NVARCHAR(100), CodigoGLN NVARCHAR(13), Moeda NVARCHAR(3), Idioma NVARCHAR(5), UtilizaIdioma BIT DEFAULT 0, RubricaRecebimentos NVARCHAR(15), RegimeIva NVARCHAR(25) DEFAULT 'Normal', EspacoFiscal INT DEFAULT 0);
-CREATE TABLE OutrosTerceiros (Terceiro NVARCHAR(12), TipoEntidade NVARCHAR(1), Nome NVARCHAR(100), CodigoGLN NVARCHAR(13), Moeda NVARCHAR(3), Pais NVARCHAR(2), RubricaRecebimentos NVARCHAR(15), RegimeIva NVARCHAR(25) DEFAULT 'Normal', EspacoFiscal INT DEFAULT 0, PRIMARY KEY (Terceiro, TipoEntidade));
+CREATE TABLE OutrosTerceiros (Terceiro NVARCHAR(12), TipoEntidade NVARCHAR(1), Nome NVARCHAR(100), CodigoGLN NVARCHAR(13), Moeda NVARCHAR(3), Idioma NVARCHAR(5), RubricaRecebimentos NVARCHAR(15), RegimeIva NVARCHAR(25) DEFAULT 'Normal', EspacoFiscal INT DEFAULT 0, PRIMARY KEY (Terceiro, TipoEntidade));
 CREATE TABLE MoradasAlternativasClientes (Cliente NVARCHAR(12), MoradaAlternativa NVARCHAR(10), Morada NVARCHAR(100));
 
 CREATE TABLE Artigo (Artigo NVARCHAR(48) PRIMARY KEY, Descricao NVARCHAR(100), CodBarras NVARCHAR(48), UnidadeBase NVARCHAR(5), Iva NVARCHAR(2), SujeitoEcotaxa BIT DEFAULT 0, EcoValor FLOAT DEFAULT 0, Residuo NVARCHAR(10));

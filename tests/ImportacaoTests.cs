@@ -98,6 +98,11 @@ namespace EVTEVIO.Tests
                 Assert.Equal("60|60", doc.Linhas.GetEdita(1).TipoLinha + "|" + doc.Linhas.GetEdita(2).TipoLinha);
                 Assert.StartsWith("Data Inicial:", doc.Linhas.GetEdita(1).Descricao);
                 Assert.Equal("|0||0|0 ; |0||0|0 ; DET-3L|36|UN|4.85|1 ; BAT-GRANEL|120.5|KG|0.48|2", Linhas(doc));
+
+                // An item with no quantity and no unit price gets 0 for both, not the previous item's.
+                string xml = Cenario.Mensagem("701_SalesReport.xml").Replace("<QuantityValue>120.5</QuantityValue>", "").Replace("<UnitPriceValue>0.480</UnitPriceValue>", "");
+                doc = (VndBEDocumentoVenda)Importa(c, "701", xml, "V", "FA");
+                Assert.Equal("|0||0|0 ; |0||0|0 ; DET-3L|36|UN|4.85|1 ; BAT-GRANEL|0|KG|0|2", Linhas(doc));
             }
         }
 

@@ -11,6 +11,9 @@ namespace EVTEVIO.Tests
             using (Cenario c = new Cenario())
             {
                 Assert.Equal("RETALHO", c.Formato.DaReferenciaDocumento("402", Cenario.Mensagem("402_Order.xml")));
+                // An order of a standard type has no OrderTypeCodedOther.
+                string xml = Cenario.Mensagem("402_Order.xml").Replace("<OrderTypeCoded>Other</OrderTypeCoded><OrderTypeCodedOther>NB</OrderTypeCodedOther>", "<OrderTypeCoded>PurchaseOrder</OrderTypeCoded>");
+                Assert.Equal("RETALHO", c.Formato.DaReferenciaDocumento("402", xml));
             }
         }
 
