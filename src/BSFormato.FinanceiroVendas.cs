@@ -12,15 +12,15 @@ namespace EVTEVIO
 
         private void ConstroiDocumentoFinanceiroVendas(XmlDocument objXmlDoc)
         {
-            XmlNodeList s = null;
-            XmlNodeList x = null;
-            XmlNode t = null;
+            XmlNodeList objXmlNos = null;
+            XmlNodeList objXmlItens = null;
+            XmlNode objXmlItem = null;
             string artigo = string.Empty;
             double dblQuantidade = 0.0;
             double dblPrecoUnitario = 0.0;
             string strUnidade = string.Empty;
             string strErro = string.Empty;
-            dynamic ovd = null;
+            dynamic objEntidade = null;
             bool bln_IgnoraDescAdc = false;
             bool add = false;
             string strArtigoAssociado = string.Empty;
@@ -37,54 +37,46 @@ namespace EVTEVIO
             {
                 strErro = "";
                 int tipoDadosRelacionados = 5;
-                var _with1 = m_objErpBSO.Vendas.Documentos;
                 // Load the related data into the document before the header and lines are filled.
-                _with1.PreencheDadosRelacionados((VndBE100.VndBEDocumentoVenda)m_objDocumento, ref tipoDadosRelacionados);
-                object argt3 = "/Invoice/InvoiceHeader/InvoiceNumber/Reference/RefNum";
-                s = objXmlDoc.SelectNodes((string)argt3);
+                m_objErpBSO.Vendas.Documentos.PreencheDadosRelacionados((VndBE100.VndBEDocumentoVenda)m_objDocumento, ref tipoDadosRelacionados);
+                objXmlNos = objXmlDoc.SelectNodes("/Invoice/InvoiceHeader/InvoiceNumber/Reference/RefNum");
                 // The reference number is required and is used both as Referencia and as
                 // Requisicao.
-                if (s.Count == 0)
+                if (objXmlNos.Count == 0)
                 {
                     throw new ExpectedException(3000, "_ConstroiDocumentoDEBITNOTE", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13960, "GCP"));
                 }
-                m_objDocumento.Referencia = s[0].InnerText;
-                m_objDocumento.Requisicao = s[0].InnerText;
-                object argt4 = "InvoiceIssueDate";
-                s = objXmlDoc.GetElementsByTagName((string)argt4);
-                if (s.Count == 0)
+                m_objDocumento.Referencia = objXmlNos[0].InnerText;
+                m_objDocumento.Requisicao = objXmlNos[0].InnerText;
+                objXmlNos = objXmlDoc.GetElementsByTagName("InvoiceIssueDate");
+                if (objXmlNos.Count == 0)
                 {
                     throw new ExpectedException(3000, "_ConstroiDocumentoDEBITNOTE", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13961, "GCP"));
                 }
                 // The issue date is read from the first InvoiceIssueDate element found anywhere in
                 // the document, not from a fixed path. The same date is used for both the loading
                 // and unloading dates.
-                m_objDocumento.DataDoc = modBSFormatoFuncoes.GetDateFromString(s[0].InnerText, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000);
-                {
-                    modBSFormatoFuncoes.PreencheDatasCargaDescargaDocumento(m_objErpBSO, m_objDocumento, "V", Convert.ToDateTime(m_objDocumento.DataDoc), Convert.ToDateTime(m_objDocumento.DataDoc));
-                }
-                object argt5 = "/Invoice/InvoiceHeader/InvoiceCurrency/Currency/CurrencyCoded";
-                s = objXmlDoc.SelectNodes((string)argt5);
-                if (s.Count == 0)
+                m_objDocumento.DataDoc = modBSFormatoFuncoes.GetDateFromString(objXmlNos[0].InnerText, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000);
+                modBSFormatoFuncoes.PreencheDatasCargaDescargaDocumento(m_objErpBSO, m_objDocumento, "V", Convert.ToDateTime(m_objDocumento.DataDoc), Convert.ToDateTime(m_objDocumento.DataDoc));
+                objXmlNos = objXmlDoc.SelectNodes("/Invoice/InvoiceHeader/InvoiceCurrency/Currency/CurrencyCoded");
+                if (objXmlNos.Count == 0)
                 {
                     throw new ExpectedException(3000, "_ConstroiDocumentoDEBITNOTE", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13962, "GCP"));
                 }
-                m_objDocumento.Moeda = s[0].InnerText;
+                m_objDocumento.Moeda = objXmlNos[0].InnerText;
                 // Header discounts are forced to zero, and line discounts are also cleared below.
                 m_objDocumento.DescEntidade = 0;
                 m_objDocumento.DescFinanceiro = 0;
-                object argt6 = "/Invoice/InvoiceHeader/ListOfStructuredNote/StructuredNote[NoteID='DGCI']/GeneralNote";
-                s = objXmlDoc.SelectNodes((string)argt6);
+                objXmlNos = objXmlDoc.SelectNodes("/Invoice/InvoiceHeader/ListOfStructuredNote/StructuredNote[NoteID='DGCI']/GeneralNote");
                 // Fall back to the note with NoteID 6 when there is no note with NoteID 'DGCI'. If
                 // neither exists, the signature fields are left unset.
-                if (s.Count == 0)
+                if (objXmlNos.Count == 0)
                 {
-                    object argt7 = "/Invoice/InvoiceHeader/ListOfStructuredNote/StructuredNote[NoteID='6']/GeneralNote";
-                    s = objXmlDoc.SelectNodes((string)argt7);
+                    objXmlNos = objXmlDoc.SelectNodes("/Invoice/InvoiceHeader/ListOfStructuredNote/StructuredNote[NoteID='6']/GeneralNote");
                 }
-                if (s.Count > 0)
+                if (objXmlNos.Count > 0)
                 {
-                    Assinatura = s[0].InnerText;
+                    Assinatura = objXmlNos[0].InnerText;
                     m_objDocumento.Assinatura = Assinatura;
                     m_objDocumento.VersaoAssinatura = "1";
                     // The certificate is extracted only when the note has this text, compared
@@ -112,46 +104,40 @@ namespace EVTEVIO
                                 Convert.ToInt32(double.Parse(CharAssinaturaAte4) - double.Parse(CharAssinaturaDe4) + 1));
                     }
                 }
-                object argt8 = "/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/PartyID/Identifier/Ident";
-                s = objXmlDoc.SelectNodes((string)argt8);
-                if (s.Count > 0)
+                objXmlNos = objXmlDoc.SelectNodes("/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/PartyID/Identifier/Ident");
+                if (objXmlNos.Count > 0)
                 {
                     // Each delivery field is optional: if it is missing, the corresponding user
                     // field is left as it is.
-                    m_objDocumento.CamposUtil["CDU_CodJMLocalEntrega"].Valor = s[0].InnerText;
+                    m_objDocumento.CamposUtil["CDU_CodJMLocalEntrega"].Valor = objXmlNos[0].InnerText;
                 }
-                object argt9 = "/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/NameAddress/Name1";
-                s = objXmlDoc.SelectNodes((string)argt9);
-                if (s.Count > 0)
+                objXmlNos = objXmlDoc.SelectNodes("/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/NameAddress/Name1");
+                if (objXmlNos.Count > 0)
                 {
-                    m_objDocumento.CamposUtil["CDU_NomeEntrega"].Valor = s[0].InnerText;
+                    m_objDocumento.CamposUtil["CDU_NomeEntrega"].Valor = objXmlNos[0].InnerText;
                 }
 
-                object argt10 = "/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/NameAddress/Street";
-                s = objXmlDoc.SelectNodes((string)argt10);
-                if (s.Count > 0)
+                objXmlNos = objXmlDoc.SelectNodes("/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/NameAddress/Street");
+                if (objXmlNos.Count > 0)
                 {
-                    m_objDocumento.CamposUtil["CDU_MoradaEntrega"].Valor = s[0].InnerText;
+                    m_objDocumento.CamposUtil["CDU_MoradaEntrega"].Valor = objXmlNos[0].InnerText;
                 }
-                object argt11 = "/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/NameAddress/PostalCode";
-                s = objXmlDoc.SelectNodes((string)argt11);
-                if (s.Count > 0)
+                objXmlNos = objXmlDoc.SelectNodes("/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/NameAddress/PostalCode");
+                if (objXmlNos.Count > 0)
                 {
-                    m_objDocumento.CamposUtil["CDU_CodPostalEntrega"].Valor = s[0].InnerText;
+                    m_objDocumento.CamposUtil["CDU_CodPostalEntrega"].Valor = objXmlNos[0].InnerText;
                 }
-                object argt12 = "/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/NameAddress/City";
-                s = objXmlDoc.SelectNodes((string)argt12);
-                if (s.Count > 0)
+                objXmlNos = objXmlDoc.SelectNodes("/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/NameAddress/City");
+                if (objXmlNos.Count > 0)
                 {
-                    m_objDocumento.CamposUtil["CDU_LocalCodPostalEntrega"].Valor = s[0].InnerText;
+                    m_objDocumento.CamposUtil["CDU_LocalCodPostalEntrega"].Valor = objXmlNos[0].InnerText;
                 }
 
-                object argt0 = "/Invoice/InvoiceDetail/ListOfInvoiceItemDetail/InvoiceItemDetail";
-                x = objXmlDoc.SelectNodes((string)argt0);
+                objXmlItens = objXmlDoc.SelectNodes("/Invoice/InvoiceDetail/ListOfInvoiceItemDetail/InvoiceItemDetail");
 
                 linhaCorrigida = 0;
 
-                for (int i = 0; i <= x.Count - 1; i++)
+                for (int i = 0; i <= objXmlItens.Count - 1; i++)
                 {
                    // Index of the document line this item is expected to occupy; it is 1-based and
                    // always one past the line count after the previous item.
@@ -160,22 +146,20 @@ namespace EVTEVIO
                     strArtigoAssociado = string.Empty;
                     strPKArtigoAssociado = string.Empty;
                     strCodigoArtPartilhado = string.Empty;
-                    t = x[i];
-                    object argt13 = "InvoiceBaseItemDetail/ItemIdentifiers/PartNumbers/BuyerPartNumber/PartNum/PartID";
-                    s = (XmlNodeList)t.SelectNodes((string)argt13);
-                    if (s.Count > 0)
+                    objXmlItem = objXmlItens[i];
+                    objXmlNos = objXmlItem.SelectNodes("InvoiceBaseItemDetail/ItemIdentifiers/PartNumbers/BuyerPartNumber/PartNum/PartID");
+                    if (objXmlNos.Count > 0)
                     {
-                        strArtigoAssociado = s[0].InnerText;
+                        strArtigoAssociado = objXmlNos[0].InnerText;
                     }
-                    object argt14 = "InvoiceBaseItemDetail/ItemIdentifiers/PartNumbers/StandardPartNumber/ProductIdentifierCoded/ProductIdentifier";
-                    s = (XmlNodeList)t.SelectNodes((string)argt14);
+                    objXmlNos = objXmlItem.SelectNodes("InvoiceBaseItemDetail/ItemIdentifiers/PartNumbers/StandardPartNumber/ProductIdentifierCoded/ProductIdentifier");
                     // SelectNodes on an XmlNode does not return null for a valid path, so either
                     // empty-case branch clears the shared-article code.
-                    if (!(s == null))
+                    if (!(objXmlNos == null))
                     {
-                        if (s.Count > 0)
+                        if (objXmlNos.Count > 0)
                         {
-                            strCodigoArtPartilhado = s[0].InnerText;
+                            strCodigoArtPartilhado = objXmlNos[0].InnerText;
                         }
                         else
                         {
@@ -188,13 +172,13 @@ namespace EVTEVIO
                     }
 
                     strPKArtigoAssociado = string.Empty;
-                    string argt15 = "eTrans";
+                    string strFormato = "eTrans";
                     // B2BUtilArtigosParceiro, an eTrans attribute of the entity, decides whether
                     // partner article codes are used in the mapping.
                     add = m_objErpBSO.DSO.Plat.Utils.FBool(
                             modBSFormatoFuncoes.DaValorAtributoComunicacaoEntidade(
                                 m_objErpBSO,
-                                ref argt15,
+                                ref strFormato,
                                 Convert.ToString(m_objDocumento.TipoEntidade),
                                 Convert.ToString(m_objDocumento.Entidade),
                                 "B2BUtilArtigosParceiro"));
@@ -209,18 +193,16 @@ namespace EVTEVIO
 
                     if (Microsoft.VisualBasic.Strings.Len(artigo) > 0)
                     {
-                        object argt16 = "InvoiceBaseItemDetail/TotalQuantity/Quantity/QuantityValue";
-                        s = (XmlNodeList)t.SelectNodes((string)argt16);
-                        if (s.Count == 0)
+                        objXmlNos = objXmlItem.SelectNodes("InvoiceBaseItemDetail/TotalQuantity/Quantity/QuantityValue");
+                        if (objXmlNos.Count == 0)
                         {
                             throw new ExpectedException(3000, "_ConstroiDocumentoDEBITNOTE", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13973, "GCP"));
                         }
 
                         dblQuantidade = double.Parse(
-                            modBSFormatoFuncoes.DaXmlValor(s[0].InnerText));
-                        object argt17 = "InvoicePricingDetail/ListOfPrice/Price/UnitPrice/UnitPriceValue";
-                        s = (XmlNodeList)t.SelectNodes((string)argt17);
-                        if (s.Count == 0)
+                            modBSFormatoFuncoes.DaXmlValor(objXmlNos[0].InnerText));
+                        objXmlNos = objXmlItem.SelectNodes("InvoicePricingDetail/ListOfPrice/Price/UnitPrice/UnitPriceValue");
+                        if (objXmlNos.Count == 0)
                         {
                             throw new ExpectedException(3000, "_ConstroiDocumentoDEBITNOTE", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13974, "GCP"));
                         }
@@ -228,21 +210,21 @@ namespace EVTEVIO
                         // adjustment below rounds again, using the document's own rounding
                         // setting.
                         dblPrecoUnitario = u2lpri.Arredonda(double.Parse(
-                            modBSFormatoFuncoes.DaXmlValor(s[0].InnerText)), 3);
+                            modBSFormatoFuncoes.DaXmlValor(objXmlNos[0].InnerText)), 3);
 
                         if (Convert.ToString(
                             m_objDocumento.TipoEntidade) == "C")
                         {
-                            // ovd is set only for entity types "C" and "O". For any other type it
+                            // objEntidade is set only for entity types "C" and "O". For any other type it
                             // stays null, and the dynamic call below fails.
-                            ovd = m_objErpBSO.Base.Clientes.Edita(
+                            objEntidade = m_objErpBSO.Base.Clientes.Edita(
                                 Convert.ToString(
                                 m_objDocumento.Entidade));
                         }
                         else if (Convert.ToString(
                                     m_objDocumento.TipoEntidade) == "O")
                         {
-                            ovd = m_objErpBSO.Base.OutrosTerceiros.Edita(
+                            objEntidade = m_objErpBSO.Base.OutrosTerceiros.Edita(
                                     Convert.ToString(
                                         m_objDocumento.Entidade));
                         }
@@ -251,10 +233,10 @@ namespace EVTEVIO
                         // subject to eco-tax. Example: a price of 10.500 with an EcoValor of 0.250
                         // becomes 10.250.
                         if (Convert.ToBoolean(
-                            ovd.CamposUtil.Existe("CDU_PrecoComEcoTaxB2B")))
+                            objEntidade.CamposUtil.Existe("CDU_PrecoComEcoTaxB2B")))
                         {
                             if (Convert.ToBoolean(
-                                ovd.CamposUtil["CDU_PrecoComEcoTaxB2B"].Valor))
+                                objEntidade.CamposUtil["CDU_PrecoComEcoTaxB2B"].Valor))
                             {
                                 if (ReflectionHelper.GetPrimitiveValue<bool>(
                                     m_objErpBSO.Base.Artigos.DaValorAtributo(
@@ -273,34 +255,34 @@ namespace EVTEVIO
                         m_objErpBSO.Vendas.Documentos.AdicionaLinha((VndBE100.VndBEDocumentoVenda)m_objDocumento, artigo, ref
                             dblQuantidade, ref strArmazem, ref strLocalizacao, dblPrecoUnitario, -1, "", 1, 1, 1);
                         modBSFormatoFuncoes.InitCDUs(m_objErpBSO,
-                                ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida), "V", Convert.ToString(m_objDocumento.Tipodoc),
+                                m_objDocumento.Linhas.GetEdita(linhaCorrigida), "V", Convert.ToString(m_objDocumento.Tipodoc),
                                 false);
-                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).Quantidade = dblQuantidade;
-                        s = (XmlNodeList)t.SelectNodes((string)"InvoiceBaseItemDetail/TotalQuantity/Quantity/UnitOfMeasurement/UOMCoded");
-                        if (s.Count == 0)
+                        m_objDocumento.Linhas.GetEdita(linhaCorrigida).Quantidade = dblQuantidade;
+                        objXmlNos = objXmlItem.SelectNodes("InvoiceBaseItemDetail/TotalQuantity/Quantity/UnitOfMeasurement/UOMCoded");
+                        if (objXmlNos.Count == 0)
                         {
                             throw new ExpectedException(3000, "_ConstroiDocumentoDEBITNOTE", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13975, "GCP"));
                         }
                         // A unit code that cannot be mapped is an error, not a default: an empty
                         // result throws with the XML code.
-                        strUnidade = m_MapUnidades.DaUnidadePRI(s[0].InnerText);
+                        strUnidade = m_MapUnidades.DaUnidadePRI(objXmlNos[0].InnerText);
 
                         if (Microsoft.VisualBasic.Strings.Len(strUnidade) == 0)
                         {
                             throw new ExpectedException(3000, "_ConstroiDocumentoDEBITNOTE", m_objErpBSO.DSO.Plat.Strings.Formata(
-                                m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13966, "GCP"), s[0].InnerText));
+                                m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13966, "GCP"), objXmlNos[0].InnerText));
                         }
-                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).Unidade = strUnidade;
-                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).Desconto1 = 0;
-                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).Desconto2 = 0;
-                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).Desconto3 = 0;
+                        m_objDocumento.Linhas.GetEdita(linhaCorrigida).Unidade = strUnidade;
+                        m_objDocumento.Linhas.GetEdita(linhaCorrigida).Desconto1 = 0;
+                        m_objDocumento.Linhas.GetEdita(linhaCorrigida).Desconto2 = 0;
+                        m_objDocumento.Linhas.GetEdita(linhaCorrigida).Desconto3 = 0;
                         codImposto = string.Empty;
                         sngTaxa = 0;
                         sngTaxaImposto = 0;
-                        s = (XmlNodeList)t.SelectNodes((string)"InvoicePricingDetail/Tax/TaxPercent");
+                        objXmlNos = objXmlItem.SelectNodes("InvoicePricingDetail/Tax/TaxPercent");
                         // TaxPercent is required in practice: if the node is missing, s[0] throws.
                         sngTaxa = float.Parse(
-                            modBSFormatoFuncoes.FormataSeparadorDecimal(s[0].InnerText));
+                            modBSFormatoFuncoes.FormataSeparadorDecimal(objXmlNos[0].InnerText));
                         // A positive rate picks the VAT code by its rate. A zero rate uses the
                         // article's own VAT code, which must itself have a 0% rate or the line is
                         // rejected.
@@ -324,12 +306,12 @@ namespace EVTEVIO
                                     "O artigo a integrar é isento de Iva. A taxa definida para o artigo '@1@.' é superior a 0%", artigo));
                             }
                         }
-                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).CodIva = codImposto;
-                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).TaxaIva = sngTaxa;
+                        m_objDocumento.Linhas.GetEdita(linhaCorrigida).CodIva = codImposto;
+                        m_objDocumento.Linhas.GetEdita(linhaCorrigida).TaxaIva = sngTaxa;
                         // BuyerLineItemNum is also required in practice, and decimal text is
                         // accepted and then converted to an integer.
-                        s = (XmlNodeList)t.SelectNodes((string)"InvoiceBaseItemDetail/LineItemNum/BuyerLineItemNum");
-                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).B2BNumLinhaOrig = Convert.ToInt32(double.Parse(s[0].InnerText));
+                        objXmlNos = objXmlItem.SelectNodes("InvoiceBaseItemDetail/LineItemNum/BuyerLineItemNum");
+                        m_objDocumento.Linhas.GetEdita(linhaCorrigida).B2BNumLinhaOrig = Convert.ToInt32(double.Parse(objXmlNos[0].InnerText));
 
 
                         bln_IgnoraDescAdc = false;
@@ -361,34 +343,34 @@ namespace EVTEVIO
                         // also the fallback when the XML has none.
                         if (bln_IgnoraDescAdc)
                         {
-                            ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).Descricao = ReflectionHelper.GetPrimitiveValue(
+                            m_objDocumento.Linhas.GetEdita(linhaCorrigida).Descricao = ReflectionHelper.GetPrimitiveValue(
                                 modBSFormatoFuncoes.DaDescricaoArtigoIdioma(m_objErpBSO,
                                     Convert.ToString(m_objDocumento.TipoEntidade),
                                     Convert.ToString(m_objDocumento.Entidade), artigo));
                         }
                         else
                         {
-                            s = (XmlNodeList)t.SelectNodes((string)"InvoiceBaseItemDetail/ItemIdentifiers/ItemDescription");
-                            if (s.Count > 0)
+                            objXmlNos = objXmlItem.SelectNodes("InvoiceBaseItemDetail/ItemIdentifiers/ItemDescription");
+                            if (objXmlNos.Count > 0)
                             {
-                                 ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).Descricao = s[0].InnerText;
+                                 m_objDocumento.Linhas.GetEdita(linhaCorrigida).Descricao = objXmlNos[0].InnerText;
                             }
                             else
                             {
-                                ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).Descricao = ReflectionHelper.GetPrimitiveValue(
+                                m_objDocumento.Linhas.GetEdita(linhaCorrigida).Descricao = ReflectionHelper.GetPrimitiveValue(
                                     modBSFormatoFuncoes.DaDescricaoArtigoIdioma(m_objErpBSO,
                                         Convert.ToString(m_objDocumento.TipoEntidade),
                                         Convert.ToString(m_objDocumento.Entidade), artigo));
                             }
                         }
-                        s = (XmlNodeList)t.SelectNodes((string)"ListOfStructuredNote/StructuredNote[NoteID = 6]/GeneralNote");
-                        if (s.Count > 0)
+                        objXmlNos = objXmlItem.SelectNodes("ListOfStructuredNote/StructuredNote[NoteID = 6]/GeneralNote");
+                        if (objXmlNos.Count > 0)
                         {
-                            ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).CamposUtil["CDU_GeneralNoteJM"].Valor = s[0].InnerText;
+                            m_objDocumento.Linhas.GetEdita(linhaCorrigida).CamposUtil["CDU_GeneralNoteJM"].Valor = objXmlNos[0].InnerText;
                         }
-                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).FactorConv = 0;
+                        m_objDocumento.Linhas.GetEdita(linhaCorrigida).FactorConv = 0;
 
-                        ((dynamic)m_objDocumento).Linhas.GetEdita(linhaCorrigida).TipoOperacao =
+                        m_objDocumento.Linhas.GetEdita(linhaCorrigida).TipoOperacao =
                             m_objDocumento.TipoOperacao;
                     }
 
@@ -407,9 +389,9 @@ namespace EVTEVIO
                 // Totals are calculated only after all lines are in place and no errors were
                 // collected.
                 m_objErpBSO.Vendas.Documentos.CalculaValoresTotais((VndBE100.VndBEDocumentoVenda)m_objDocumento);
-                s = null;
-                x = null;
-                t = null;
+                objXmlNos = null;
+                objXmlItens = null;
+                objXmlItem = null;
             }
             catch
             {
