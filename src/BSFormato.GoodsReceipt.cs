@@ -14,7 +14,7 @@ namespace EVTEVIO
 			XmlNodeList objXmlListaNos = null;
 			XmlNode objXmlNo = null;
 			string StrArtigo = "";
-			double DblQuantidade = (double) 0;
+			double DblQuantidade = 0;
 			string StrUnidade = "";
 			string StrRef = "";
 			bool BoolExiste = false;
@@ -26,63 +26,63 @@ namespace EVTEVIO
 			// Related data must be filled before the type check and header edits, which read
 			// Tipodoc and overwrite defaults it brings in.
 			m_objErpBSO.Vendas.Documentos.PreencheDadosRelacionados((VndBE100.VndBEDocumentoVenda) (m_objDocumento), ref IntDadosTodos);
-			//Documento é Encomenda?
-			if (UpgradeHelpers.Helpers.ReflectionHelper.GetPrimitiveValue<double>(m_objErpBSO.Vendas.TabVendas.DaValorAtributo(Convert.ToString(((dynamic)m_objDocumento).Tipodoc), "TipoDocumento")) != 3)
+			//Documento é de transporte?
+			if (UpgradeHelpers.Helpers.ReflectionHelper.GetPrimitiveValue<double>(m_objErpBSO.Vendas.TabVendas.DaValorAtributo(Convert.ToString(m_objDocumento.Tipodoc), "TipoDocumento")) != (int)TTEConstantes.GCPTipoDocumento.gcpdocStk_Transporte)
 			{
-				throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiDocumentoGOODSRECEIPT", string.Empty + m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13967, "GCP"));
+				throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiDocumentoGOODSRECEIPT", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13967, "GCP"));
 			}
 			//Nº de Encomenda do cliente
-			objXmlNos = ((XmlElement) objXmlDoc.DocumentElement) == null ? objXmlDoc.GetElementsByTagName("BuyerOrderNumber") : objXmlDoc.GetElementsByTagName("BuyerOrderNumber");
+			objXmlNos = objXmlDoc.GetElementsByTagName("BuyerOrderNumber");
 			// BuyerOrderNumber is required and goes to both Referencia and Requisicao; the first
 			// occurrence anywhere in the message is used.
 			if (objXmlNos.Count == 0)
 			{
-				throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiDocumentoGOODSRECEIPT", string.Empty + m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13960, "GCP"));
+				throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiDocumentoGOODSRECEIPT", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13960, "GCP"));
 			}
-			((dynamic)m_objDocumento).Referencia = objXmlNos.Item(0).InnerText;
-			((dynamic)m_objDocumento).Requisicao = objXmlNos.Item(0).InnerText;
+			m_objDocumento.Referencia = objXmlNos.Item(0).InnerText;
+			m_objDocumento.Requisicao = objXmlNos.Item(0).InnerText;
 			//Data da Encomenda
 			objXmlNos = objXmlDoc.GetElementsByTagName("GoodsReceiptIssueDate");
 			if (objXmlNos.Count == 0)
 			{
-				throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiDocumentoGOODSRECEIPT", string.Empty + m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13961, "GCP"));
+				throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiDocumentoGOODSRECEIPT", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13961, "GCP"));
 			}
-			((dynamic)m_objDocumento).DataDoc = modBSFormatoFuncoes.GetDateFromString(objXmlNos.Item(0).InnerText, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000);
+			m_objDocumento.DataDoc = modBSFormatoFuncoes.GetDateFromString(objXmlNos.Item(0).InnerText, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000);
 			// Load and unload dates both take the receipt issue date.
-			modBSFormatoFuncoes.PreencheDatasCargaDescargaDocumento(m_objErpBSO, m_objDocumento, "V", Convert.ToDateTime(((dynamic)m_objDocumento).DataDoc), Convert.ToDateTime(((dynamic)m_objDocumento).DataDoc));
-			((dynamic)m_objDocumento).DescEntidade = 0;
-			((dynamic)m_objDocumento).DescFinanceiro = 0;
+			modBSFormatoFuncoes.PreencheDatasCargaDescargaDocumento(m_objErpBSO, m_objDocumento, "V", Convert.ToDateTime(m_objDocumento.DataDoc), Convert.ToDateTime(m_objDocumento.DataDoc));
+			m_objDocumento.DescEntidade = 0;
+			m_objDocumento.DescFinanceiro = 0;
 			//Local entrega
 			objXmlNos = objXmlDoc.SelectNodes("/GoodsReceipt/GoodsReceiptHeader/GoodsReceiptParty/ScheduleParty/ShipToParty/Party/PartyID/Identifier/Ident");
 			// Delivery fields are optional; each user field is only set when its path is present,
 			// keeping its prior value otherwise.
 			if (objXmlNos.Count > 0)
 			{
-				((dynamic)m_objDocumento).CamposUtil["CDU_CodJMLocalEntrega"].Valor = objXmlNos.Item(0).InnerText;
+				m_objDocumento.CamposUtil["CDU_CodJMLocalEntrega"].Valor = objXmlNos.Item(0).InnerText;
 			}
 			//Nome local entrega
 			objXmlNos = objXmlDoc.SelectNodes("/GoodsReceipt/GoodsReceiptHeader/GoodsReceiptParty/ScheduleParty/ShipToParty/Party/NameAddress/Name1");
 			if (objXmlNos.Count > 0)
 			{
-				((dynamic)m_objDocumento).CamposUtil["CDU_NomeEntrega"].Valor = objXmlNos.Item(0).InnerText;
+				m_objDocumento.CamposUtil["CDU_NomeEntrega"].Valor = objXmlNos.Item(0).InnerText;
 			}
 			//Morada entrega
 			objXmlNos = objXmlDoc.SelectNodes("/GoodsReceipt/GoodsReceiptHeader/GoodsReceiptParty/ScheduleParty/ShipToParty/Party/NameAddress/Street");
 			if (objXmlNos.Count > 0)
 			{
-				((dynamic)m_objDocumento).CamposUtil["CDU_MoradaEntrega"].Valor = objXmlNos.Item(0).InnerText;
+				m_objDocumento.CamposUtil["CDU_MoradaEntrega"].Valor = objXmlNos.Item(0).InnerText;
 			}
 			//Cod.Postal
 			objXmlNos = objXmlDoc.SelectNodes("/GoodsReceipt/GoodsReceiptHeader/GoodsReceiptParty/ScheduleParty/ShipToParty/Party/NameAddress/PostalCode");
 			if (objXmlNos.Count > 0)
 			{
-				((dynamic)m_objDocumento).CamposUtil["CDU_CodPostalEntrega"].Valor = objXmlNos.Item(0).InnerText;
+				m_objDocumento.CamposUtil["CDU_CodPostalEntrega"].Valor = objXmlNos.Item(0).InnerText;
 			}
 			//Localidade
 			objXmlNos = objXmlDoc.SelectNodes("/GoodsReceipt/GoodsReceiptHeader/GoodsReceiptParty/ScheduleParty/ShipToParty/Party/NameAddress/City");
 			if (objXmlNos.Count > 0)
 			{
-				((dynamic)m_objDocumento).CamposUtil["CDU_LocalCodPostalEntrega"].Valor = objXmlNos.Item(0).InnerText;
+				m_objDocumento.CamposUtil["CDU_LocalCodPostalEntrega"].Valor = objXmlNos.Item(0).InnerText;
 			}
 			//Leitura das linhas da encomenda
 			NumLinhas = 0;
@@ -122,11 +122,11 @@ namespace EVTEVIO
 				string StrModulo = "eTrans";
 				// The partner setting is re-read for each item; it decides how DaArtigoAssociado
 				// combines buyer, seller and EAN codes.
-				BoolExiste = ((StdPlatBS100.StdBSUtils)m_objErpBSO.DSO.Plat.Utils).FBool(modBSFormatoFuncoes.DaValorAtributoComunicacaoEntidade(m_objErpBSO, ref StrModulo, Convert.ToString(((dynamic)m_objDocumento).TipoEntidade), Convert.ToString(((dynamic)m_objDocumento).Entidade), "B2BUtilArtigosParceiro"));
+				BoolExiste = m_objErpBSO.DSO.Plat.Utils.FBool(modBSFormatoFuncoes.DaValorAtributoComunicacaoEntidade(m_objErpBSO, ref StrModulo, Convert.ToString(m_objDocumento.TipoEntidade), Convert.ToString(m_objDocumento.Entidade), "B2BUtilArtigosParceiro"));
 				// StrRef is passed by reference and collects reference errors across all items; it
 				// is only checked after the loop, so every item is tried before the document is
 				// rejected.
-				StrArtigo = Convert.ToString(this.DaArtigoAssociado(StrEntRef, ref StrArtRef, ref StrArtCli, BoolExiste, ref StrRef, Convert.ToString(((dynamic)m_objDocumento).TipoEntidade), Convert.ToString(((dynamic)m_objDocumento).Entidade)));
+				StrArtigo = this.DaArtigoAssociado(StrEntRef, ref StrArtRef, ref StrArtCli, BoolExiste, ref StrRef, Convert.ToString(m_objDocumento.TipoEntidade), Convert.ToString(m_objDocumento.Entidade));
 				// Items whose codes map to no article are skipped without a line; the failure is
 				// reported through StrRef instead.
 				if (Strings.Len(StrArtigo) > 0)
@@ -141,36 +141,36 @@ namespace EVTEVIO
 					string StrErro = "";
 					string StrArmazem = "";
 					m_objErpBSO.Vendas.Documentos.AdicionaLinha((VndBE100.VndBEDocumentoVenda) (m_objDocumento), StrArtigo, ref DblQuantidade, ref StrArmazem, ref StrErro, -1, -1, "", 1, 1, 1);
-					((dynamic)m_objDocumento).Linhas.GetEdita(NumLinhas).Quantidade = DblQuantidade;
-					((dynamic)m_objDocumento).Linhas.GetEdita(NumLinhas).PrecUnit = 0;
-					((dynamic)m_objDocumento).Linhas.GetEdita(NumLinhas).Desconto1 = 0;
-					((dynamic)m_objDocumento).Linhas.GetEdita(NumLinhas).Desconto2 = 0;
-					((dynamic)m_objDocumento).Linhas.GetEdita(NumLinhas).Desconto3 = 0;
+					m_objDocumento.Linhas.GetEdita(NumLinhas).Quantidade = DblQuantidade;
+					m_objDocumento.Linhas.GetEdita(NumLinhas).PrecUnit = 0;
+					m_objDocumento.Linhas.GetEdita(NumLinhas).Desconto1 = 0;
+					m_objDocumento.Linhas.GetEdita(NumLinhas).Desconto2 = 0;
+					m_objDocumento.Linhas.GetEdita(NumLinhas).Desconto3 = 0;
 					//Unidade
 					objXmlNos = objXmlNo.SelectNodes("QuantityReceived/Quantity/UnitOfMeasurement/UOMCoded");
 					// UOMCoded is read without a count check, so an item with no unit element
 					// fails here rather than defaulting.
-					StrUnidade = m_MapUnidades.DaUnidadePRI((string) objXmlNos.Item(0).InnerText);
+					StrUnidade = m_MapUnidades.DaUnidadePRI(objXmlNos.Item(0).InnerText);
 					// An unknown partner unit aborts the document, naming the partner's unit code
 					// in the message.
 					if (Strings.Len(StrUnidade) == 0)
 					{
-						throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiDocumentoGOODSRECEIPT", string.Empty + m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13966, "GCP"), new object[] { objXmlNos.Item(0).InnerText }));
+						throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiDocumentoGOODSRECEIPT", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13966, "GCP"), new object[] { objXmlNos.Item(0).InnerText }));
 					}
-					((dynamic)m_objDocumento).Linhas.GetEdita(NumLinhas).Unidade = StrUnidade;
+					m_objDocumento.Linhas.GetEdita(NumLinhas).Unidade = StrUnidade;
 					//Descrição do Artigo
 					objXmlNos = objXmlNo.SelectNodes("ItemIdentifiers/ItemDescription");
 					if (objXmlNos.Count > 0)
 					{
-						((dynamic)m_objDocumento).Linhas.GetEdita(NumLinhas).Descricao = objXmlNos.Item(0).InnerText;
+						m_objDocumento.Linhas.GetEdita(NumLinhas).Descricao = objXmlNos.Item(0).InnerText;
 					}
-					((dynamic)m_objDocumento).Linhas.GetEdita(NumLinhas).FactorConv = 0;
-					((dynamic)m_objDocumento).Linhas.GetEdita(NumLinhas).TipoOperacao = ((dynamic)m_objDocumento).TipoOperacao;
+					m_objDocumento.Linhas.GetEdita(NumLinhas).FactorConv = 0;
+					m_objDocumento.Linhas.GetEdita(NumLinhas).TipoOperacao = m_objDocumento.TipoOperacao;
 				}
 				// Taking the count from the document rather than counting items keeps NumLinhas
 				// right when AdicionaLinha adds more than one line or none, e.g. 3 lines after the
 				// second item makes the third item edit line 4.
-				NumLinhas = Convert.ToInt32(((dynamic)m_objDocumento).Linhas.NumItens);
+				NumLinhas = Convert.ToInt32(m_objDocumento.Linhas.NumItens);
 			}
 			//Verifica se Ocorreram Erros ao Inserir Linhas
 			if (Strings.Len(StrRef) > 0)

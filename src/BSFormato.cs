@@ -97,12 +97,12 @@ namespace EVTEVIO
 			if (strModulo == "V")
 			{
 				m_objDocumento = new VndBE100.VndBEDocumentoVenda();
-				modBSFormatoFuncoes.InitCDUs(m_objErpBSO, (dynamic)m_objDocumento, strModulo, strTipoDocumento, true);
+				modBSFormatoFuncoes.InitCDUs(m_objErpBSO, m_objDocumento, strModulo, strTipoDocumento, true);
 			}
 			else if (strModulo == "C")
 			{
 				m_objDocumento = new CmpBE100.CmpBEDocumentoCompra();
-				modBSFormatoFuncoes.InitCDUs(m_objErpBSO, (dynamic)m_objDocumento, strModulo, strTipoDocumento, true);
+				modBSFormatoFuncoes.InitCDUs(m_objErpBSO, m_objDocumento, strModulo, strTipoDocumento, true);
 			}
 			else
 			{
