@@ -68,7 +68,7 @@ namespace EVTEVIO
                                   "WHERE (CC.RefDocOrig = '@2@' OR CC.RefDocOrig = '@3@') " + Environment.NewLine +
                                   "AND CC.Filial = '@4@' " + Environment.NewLine +
                                   "AND P.Modulo = 'C' AND P.TipoEntidade = 'F'" + Environment.NewLine;
-                        strSql = m_objErpBSO.DSO.Plat.Strings.Formata(strSql, EscapeSqlLiteral(m_objDocumento.Entidade), EscapeSqlLiteral(strPrimaryRef), EscapeSqlLiteral(strSupportingRef), m_objErpBSO.Base.Filiais.CodigoFilial, dblTotalDoc.ToString().Replace(",", "."), m_objDocumento.TipoEntidade);
+                        strSql = m_objErpBSO.DSO.Plat.Strings.Formata(strSql, EscapaTextoSql(m_objDocumento.Entidade), EscapaTextoSql(strPrimaryRef), EscapaTextoSql(strSupportingRef), m_objErpBSO.Base.Filiais.CodigoFilial, dblTotalDoc.ToString().Replace(",", "."), m_objDocumento.TipoEntidade);
                         break;
                     default:
                         strSql = System.String.Empty;
@@ -124,7 +124,7 @@ namespace EVTEVIO
         /// partner's reference kind. On success it and the other ref parameters hold the ERP
         /// document. It throws when there are no matches or more than one.
         /// </summary>
-        private void DaDadosDocumentoParaLinhaRemitanceAdvice(ref string tipoDoc, ref string serie, ref string numDoc,
+        private void DaDadosDocumentoParaLinhaRemittanceAdvice(ref string tipoDoc, ref string serie, ref string numDoc,
                                                               ref string modulo, double total, string primaryRef, string supportRef)
         {
             string sqlQuery = "SELECT      " +
@@ -171,7 +171,7 @@ namespace EVTEVIO
                 sqlQuery += "AND Dc.PagarReceber = 'R' ";
             }
 
-            sqlQuery = m_objErpBSO.DSO.Plat.Strings.Formata(sqlQuery, EscapeSqlLiteral(primaryRef), EscapeSqlLiteral(supportRef), m_objErpBSO.Base.Filiais.CodigoFilial);
+            sqlQuery = m_objErpBSO.DSO.Plat.Strings.Formata(sqlQuery, EscapaTextoSql(primaryRef), EscapaTextoSql(supportRef), m_objErpBSO.Base.Filiais.CodigoFilial);
 
             StdBELista listaDoc = m_objErpBSO.Consulta(sqlQuery);
 
@@ -179,14 +179,14 @@ namespace EVTEVIO
             // these references and this total.
             if (listaDoc == null || listaDoc.NumLinhas() == 0)
             {
-                throw (new Primavera.Platform.Exceptions.ExpectedException(3000, "DaDadosDocumentoParaLinhaRemitanceAdvice", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(277, "TTE"), primaryRef, supportRef, total)));
+                throw (new Primavera.Platform.Exceptions.ExpectedException(3000, "DaDadosDocumentoParaLinhaRemittanceAdvice", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(277, "TTE"), primaryRef, supportRef, total)));
             }
 
             // More than one match is refused instead of picking one, because the line must settle
             // exactly one document.
             if (listaDoc.NumLinhas() > 1)
             {
-                throw (new Primavera.Platform.Exceptions.ExpectedException(3000, "DaDadosDocumentoParaLinhaRemitanceAdvice", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(278, "TTE"), primaryRef)));
+                throw (new Primavera.Platform.Exceptions.ExpectedException(3000, "DaDadosDocumentoParaLinhaRemittanceAdvice", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(278, "TTE"), primaryRef)));
             }
 
             numDoc = listaDoc.DaValor<string>("NumDoc");
@@ -217,7 +217,7 @@ namespace EVTEVIO
                         blnCredito = false;
                         // A debit reference is looked up in sales documents by the concatenated
                         // key alone, with no check on open items or on the total.
-                        strSql = "SELECT NumDoc, Serie, TipoDoc FROM CabecDoc WHERE CAST(TipoDoc as varchar(5)) + cast(Serie as varchar(5)) + cast(NumDoc as varchar(16)) = '" + EscapeSqlLiteral(strVRef) + "' AND Filial = '" + m_objErpBSO.Base.Filiais.CodigoFilial + "'";
+                        strSql = "SELECT NumDoc, Serie, TipoDoc FROM CabecDoc WHERE CAST(TipoDoc as varchar(5)) + cast(Serie as varchar(5)) + cast(NumDoc as varchar(16)) = '" + EscapaTextoSql(strVRef) + "' AND Filial = '" + m_objErpBSO.Base.Filiais.CodigoFilial + "'";
                         break;
                     case "CreditReference":
                         blnCredito = true;
@@ -225,7 +225,7 @@ namespace EVTEVIO
                         // negative of the note total. For example, a total of 12.5 only matches
                         // P.ValorTotal = -12.5. Commas become dots so the number is valid SQL
                         // whatever the current culture's decimal separator is.
-                        strSql = "SELECT CD.NumDoc, CD.Serie, CD.TipoDoc FROM CabecDoc CD INNER JOIN Pendentes P on (CD.NumDoc = P.NumDoc AND CD.TipoDoc = P.TipoDoc AND CD.Entidade = P.Entidade AND CD.Serie = P.Serie) WHERE CAST(CD.TipoDoc as varchar(5)) + cast(CD.Serie as varchar(5)) + cast(CD.NumDoc as varchar(16)) = '" + EscapeSqlLiteral(strVRef) + "' and CD.Filial = '" + m_objErpBSO.Base.Filiais.CodigoFilial + "' and P.ValorTotal = -" + dblTotalDoc.ToString().Replace(",", ".") + " and P.Modulo = 'V' and P.TipoEntidade = 'C'";
+                        strSql = "SELECT CD.NumDoc, CD.Serie, CD.TipoDoc FROM CabecDoc CD INNER JOIN Pendentes P on (CD.NumDoc = P.NumDoc AND CD.TipoDoc = P.TipoDoc AND CD.Entidade = P.Entidade AND CD.Serie = P.Serie) WHERE CAST(CD.TipoDoc as varchar(5)) + cast(CD.Serie as varchar(5)) + cast(CD.NumDoc as varchar(16)) = '" + EscapaTextoSql(strVRef) + "' and CD.Filial = '" + m_objErpBSO.Base.Filiais.CodigoFilial + "' and P.ValorTotal = -" + dblTotalDoc.ToString().Replace(",", ".") + " and P.Modulo = 'V' and P.TipoEntidade = 'C'";
                         strSql = m_objErpBSO.DSO.Plat.Strings.Formata(strSql, dblTotalDoc);
                         break;
                     default:
@@ -265,13 +265,5 @@ namespace EVTEVIO
             }
             return null;
         }
-
-        private static string EscapeSqlLiteral(string value)
-        {
-            // Doubles single quotes so a partner reference can sit inside a quoted SQL literal; a
-            // null value stays null.
-            return value == null ? null : value.Replace("'", "''");
-        }
-   
     }
 }

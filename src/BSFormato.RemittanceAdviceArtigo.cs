@@ -12,7 +12,7 @@ namespace EVTEVIO
     public partial class BSFormato : ITTEBS100.ITTEBSTransB2BXml
     {
 
-        private void ConstroiDocumentoREMMITTANCEADVICE(System.Xml.XmlDocument objXmlDoc)
+        private void ConstroiDocumentoREMITTANCEADVICE(System.Xml.XmlDocument objXmlDoc)
         {
             XmlNodeList objLstNDoc = null;
             XmlNodeList objLstNFDoc = null;
@@ -26,7 +26,7 @@ namespace EVTEVIO
 
             double dblValorDuplicado = 0;
 
-            double dblValorDesconctoDuplicado = 0;
+            double dblValorDescontoDuplicado = 0;
 
             StdBELista objListaTemp = null;
 
@@ -55,7 +55,7 @@ namespace EVTEVIO
                 }
                 else
                 {
-                    ((dynamic)m_objDocumento).DataDoc = modBSFormatoFuncoes.GetDateFromString(objLstNDoc[0].InnerText, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000);
+                    m_objDocumento.DataDoc = modBSFormatoFuncoes.GetDateFromString(objLstNDoc[0].InnerText, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000);
                 }
                 objLstNDoc = objXmlDoc.SelectNodes("/RemittanceAdvice/RemittanceAdviceHeader/PaymentCurrency/Currency/CurrencyCoded");
                 if (objLstNDoc.Count == 0)
@@ -64,7 +64,7 @@ namespace EVTEVIO
                 }
                 else
                 {
-                    ((dynamic)m_objDocumento).Moeda = objLstNDoc[0].InnerText;
+                    m_objDocumento.Moeda = objLstNDoc[0].InnerText;
                 }
 
                 ///No aviso de pagamentos não temos o documento nem o código de IVA, é preciso ler os documentos de Venda ou de Compra 
@@ -74,7 +74,7 @@ namespace EVTEVIO
                 for (int j = 0; j <= objLstNLinDoc.Count - 1; j++)
                 {
                     dblValorDuplicado = 0;
-                    dblValorDesconctoDuplicado = 0;
+                    dblValorDescontoDuplicado = 0;
                     strModulo = "";
                     strTipoDoc = "";
                     strSerieDoc = "";
@@ -102,7 +102,7 @@ namespace EVTEVIO
                     for (int z = 0; z <= objLstNFDoc.Count - 1; z++)
                     {
                         objLstNDoc = objLstNFDoc[z].SelectNodes("Adjustment/AdjustmentAmount/MonetaryValue/MonetaryAmount");
-                        dblValorDesconctoDuplicado = dblValorDesconctoDuplicado + double.Parse(modBSFormatoFuncoes.DaXmlValor(objLstNDoc[0].InnerText));
+                        dblValorDescontoDuplicado = dblValorDescontoDuplicado + double.Parse(modBSFormatoFuncoes.DaXmlValor(objLstNDoc[0].InnerText));
                     }
                     objLstNDoc = objNode.SelectNodes("ListOfInvoicingDetail/InvoicingDetail/InvoicingDetailReference/ReferenceCoded/ReferenceTypeCoded");
                     if (objLstNDoc.Count == 0)
@@ -181,7 +181,7 @@ namespace EVTEVIO
                     else
                     {
                         //Verifica se os tipos de Documentos que vêm no Aviso de Pagamento correspodem aos modelos que fizemos nas referências associando as séries
-                        DaDadosDocumentoParaLinhaRemitanceAdvice(ref strTipoDoc, ref strSerieDoc, ref strNumDocInt, ref strModulo, dblValorDuplicado + dblValorDesconctoDuplicado, strReferenciaPrimaria, strReferenciaSuporte);
+                        DaDadosDocumentoParaLinhaRemittanceAdvice(ref strTipoDoc, ref strSerieDoc, ref strNumDocInt, ref strModulo, dblValorDuplicado + dblValorDescontoDuplicado, strReferenciaPrimaria, strReferenciaSuporte);
                     }
 
                     // Purchases are matched in Pendentes by NumDocInt and sales by NumDoc, so the
@@ -254,7 +254,7 @@ namespace EVTEVIO
                         , strEstado
                         , lngNumTrans
                         , ref dblValorDuplicado
-                        , ref dblValorDesconctoDuplicado
+                        , ref dblValorDescontoDuplicado
                         );
                 }
                 objLstNDoc = null;

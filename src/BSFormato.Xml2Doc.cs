@@ -89,16 +89,16 @@ namespace EVTEVIO
                 //B2BEXC1 - Mensagem B2B null ou de formato desconhecido.
                 }
 
-                ((dynamic)m_objDocumento).ID = m_objErpBSO.DSO.Plat.FuncoesGlobais.CriaGuid(true);
-                ((dynamic)m_objDocumento).Filial = m_objErpBSO.Base.Filiais.CodigoFilial;
+                m_objDocumento.ID = m_objErpBSO.DSO.Plat.FuncoesGlobais.CriaGuid(true);
+                m_objDocumento.Filial = m_objErpBSO.Base.Filiais.CodigoFilial;
 
                 
 
 
 
-                ((dynamic)m_objDocumento).TipoEntidade = strTipoEntidade;
-                ((dynamic)m_objDocumento).Entidade = strEntidade;
-                ((dynamic)m_objDocumento).Tipodoc = strTipoDoc;
+                m_objDocumento.TipoEntidade = strTipoEntidade;
+                m_objDocumento.Entidade = strEntidade;
+                m_objDocumento.Tipodoc = strTipoDoc;
 
                 // An empty series falls back to the default for module and type. Because
                 // strSerieDoc is by ref, the caller receives the chosen series.
@@ -107,7 +107,7 @@ namespace EVTEVIO
                     strSerieDoc = m_objErpBSO.Base.Series.DaSerieDefeito(strModulo, strTipoDoc, null);
                 }
 
-                    ((dynamic)m_objDocumento).Serie = strSerieDoc;
+                    m_objDocumento.Serie = strSerieDoc;
                 // An empty flow is ignored. For module V it must already exist; for M and C a
                 // given flow is accepted but never set on the document.
                 if (Strings.Len(strFluxo) > 0)
@@ -120,7 +120,7 @@ namespace EVTEVIO
                             throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_Xml2Doc", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(26, "TTE"), new object[] {strFluxo}));
                         }
 
-                        ((dynamic)m_objDocumento).Fluxo = strFluxo;
+                        m_objDocumento.Fluxo = strFluxo;
                     }
                 }
 
@@ -161,7 +161,7 @@ namespace EVTEVIO
                         break;
 
                     case "385":
-                        ConstroiDocumentoREMMITTANCEADVICE(objB2BActDoc);
+                        ConstroiDocumentoREMITTANCEADVICE(objB2BActDoc);
                         break;
 
                     case "701":
