@@ -104,7 +104,7 @@ namespace EVTEVIO
             {
                 if (objNotificacao == null)
                 {
-                    throw new Exception(((int)3000).ToString() + ", _GeraXmlNotificacao, " + m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13829, "GCP"));
+                    throw new Exception("3000, _GeraXmlNotificacao, " + m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13829, "GCP"));
                 }
 
                 TransaccaoRec = m_objErpBSO.TransaccoesElectronicas.B2BTransaccoes.Edita(objNotificacao.IDB2BTransaccao);
@@ -280,7 +280,7 @@ namespace EVTEVIO
 
                 if (xmlNodes.Count == 0)
                 {
-                    throw new Exception(((int)3000).ToString() + ", _DaMessageId, " + m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13831, "GCP"));
+                    throw new Exception("3000, _DaMessageId, " + m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13831, "GCP"));
                 }
 
                 xmlNode = xmlNodes.Item(0);
@@ -409,7 +409,7 @@ namespace EVTEVIO
 
                 xmlNode1 = xmlNode22.OwnerDocument.CreateElement("AcknowledgementReferenceNumber");
                 xmlNode22.AppendChild(xmlNode1);
-                xmlNode1.InnerText = DaReferenciaMensagem((string)UTF8Encoding.Default.GetString(arrOriginalMessage),objTransaccao.B2BTipoDoc);
+                xmlNode1.InnerText = DaReferenciaMensagem(UTF8Encoding.Default.GetString(arrOriginalMessage),objTransaccao.B2BTipoDoc);
 
 
                 // AcknowledgementNote

@@ -73,47 +73,47 @@ namespace EVTEVIO
 
                         // ORDERS - PURCHASE ORDER
 
-                        GLNEntidade = Convert.ToString(XmlDoc.SelectSingleNode("/Order/OrderHeader/OrderParty/BuyerParty/Party/PartyID/Identifier/Ident").InnerText);
+                        GLNEntidade = XmlDoc.SelectSingleNode("/Order/OrderHeader/OrderParty/BuyerParty/Party/PartyID/Identifier/Ident").InnerText;
 
                         // For orders coded SRV the buyer GLN also acts as the contract GLN. Other
                         // orders take it from the ship-to party.
-                        switch (Convert.ToString(XmlDoc.SelectSingleNode("/Order/OrderHeader/OrderType/OrderTypeCodedOther")?.InnerText))
+                        switch (XmlDoc.SelectSingleNode("/Order/OrderHeader/OrderType/OrderTypeCodedOther")?.InnerText)
                         {
                             case "SRV":
                                 GLNContratoClie = GLNEntidade;
                                 break;
                             default:
-                                GLNContratoClie = Convert.ToString(XmlDoc.SelectSingleNode("/Order/OrderHeader/OrderParty/ShipToParty/Party/PartyID/Identifier/Ident").InnerText);
+                                GLNContratoClie = XmlDoc.SelectSingleNode("/Order/OrderHeader/OrderParty/ShipToParty/Party/PartyID/Identifier/Ident").InnerText;
                                 break;
                         }
-                        GLNContratoForn = Convert.ToString(XmlDoc.SelectSingleNode("/Order/OrderHeader/OrderParty/SellerParty/Party/PartyID/Identifier/Ident").InnerText);
+                        GLNContratoForn = XmlDoc.SelectSingleNode("/Order/OrderHeader/OrderParty/SellerParty/Party/PartyID/Identifier/Ident").InnerText;
                         break;
 
                     case "406":
 
                         // ORDCHG - PURCHASE ORDER CHANGE REQUEST FROM THE BUYER
 
-                        GLNEntidade = Convert.ToString(XmlDoc.SelectSingleNode("/ChangeOrder/ChangeOrderHeader/OrderHeaderChanges/OrderHeader/OrderParty/BuyerParty/Party/PartyID/Identifier/Ident").InnerText);
-                        GLNContratoClie = Convert.ToString(XmlDoc.SelectSingleNode("/ChangeOrder/ChangeOrderHeader/OrderHeaderChanges/OrderHeader/OrderParty/ShipToParty/Party/PartyID/Identifier/Ident").InnerText);
-                        GLNContratoForn = Convert.ToString(XmlDoc.SelectSingleNode("ChangeOrder/ChangeOrderHeader/OrderHeaderChanges/OrderHeader/OrderParty/SellerParty/Party/PartyID/Identifier/Ident").InnerText);
+                        GLNEntidade = XmlDoc.SelectSingleNode("/ChangeOrder/ChangeOrderHeader/OrderHeaderChanges/OrderHeader/OrderParty/BuyerParty/Party/PartyID/Identifier/Ident").InnerText;
+                        GLNContratoClie = XmlDoc.SelectSingleNode("/ChangeOrder/ChangeOrderHeader/OrderHeaderChanges/OrderHeader/OrderParty/ShipToParty/Party/PartyID/Identifier/Ident").InnerText;
+                        GLNContratoForn = XmlDoc.SelectSingleNode("ChangeOrder/ChangeOrderHeader/OrderHeaderChanges/OrderHeader/OrderParty/SellerParty/Party/PartyID/Identifier/Ident").InnerText;
                         break;
 
                     case "405":
 
                         // RECADV - GOODS RECEIPT
 
-                        GLNEntidade = Convert.ToString(XmlDoc.SelectSingleNode("/GoodsReceipt/GoodsReceiptHeader/GoodsReceiptParty/ScheduleParty/BuyerParty/Party/PartyID/Identifier/Ident").InnerText);
-                        GLNContratoClie = Convert.ToString(XmlDoc.SelectSingleNode("/GoodsReceipt/GoodsReceiptHeader/GoodsReceiptParty/ScheduleParty/ShipToParty/Party/PartyID/Identifier/Ident").InnerText);
-                        GLNContratoForn = Convert.ToString(XmlDoc.SelectSingleNode("/GoodsReceipt/GoodsReceiptHeader/GoodsReceiptParty/ScheduleParty/SellerParty/Party/PartyID/Identifier/Ident").InnerText);
+                        GLNEntidade = XmlDoc.SelectSingleNode("/GoodsReceipt/GoodsReceiptHeader/GoodsReceiptParty/ScheduleParty/BuyerParty/Party/PartyID/Identifier/Ident").InnerText;
+                        GLNContratoClie = XmlDoc.SelectSingleNode("/GoodsReceipt/GoodsReceiptHeader/GoodsReceiptParty/ScheduleParty/ShipToParty/Party/PartyID/Identifier/Ident").InnerText;
+                        GLNContratoForn = XmlDoc.SelectSingleNode("/GoodsReceipt/GoodsReceiptHeader/GoodsReceiptParty/ScheduleParty/SellerParty/Party/PartyID/Identifier/Ident").InnerText;
                         break;
 
                     case "384":
 
                         // CREADV - CREDIT NOTE
 
-                        GLNEntidade = Convert.ToString(XmlDoc.SelectSingleNode("/Invoice/InvoiceHeader/InvoiceParty/BuyerParty/Party/PartyID/Identifier/Ident").InnerText);
-                        GLNContratoClie = Convert.ToString(XmlDoc.SelectSingleNode("/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/PartyID/Identifier/Ident").InnerText);
-                        GLNContratoForn = Convert.ToString(XmlDoc.SelectSingleNode("Invoice/InvoiceHeader/InvoiceParty/SellerParty/Party/PartyID/Identifier/Ident").InnerText);
+                        GLNEntidade = XmlDoc.SelectSingleNode("/Invoice/InvoiceHeader/InvoiceParty/BuyerParty/Party/PartyID/Identifier/Ident").InnerText;
+                        GLNContratoClie = XmlDoc.SelectSingleNode("/Invoice/InvoiceHeader/InvoiceParty/ShipToParty/Party/PartyID/Identifier/Ident").InnerText;
+                        GLNContratoForn = XmlDoc.SelectSingleNode("Invoice/InvoiceHeader/InvoiceParty/SellerParty/Party/PartyID/Identifier/Ident").InnerText;
                         break;
 
                     case "380":
@@ -122,27 +122,27 @@ namespace EVTEVIO
 
                         // INVOIC - COMMERCIAL INVOICE
 
-                        GLNEntidade = Convert.ToString(XmlDoc.SelectSingleNode("/Invoice/InvoiceHeader/InvoiceParty/SellerParty/Party/PartyID/Identifier/Ident").InnerText);
-                        GLNContratoClie = Convert.ToString(XmlDoc.SelectSingleNode("/Invoice/InvoiceHeader/InvoiceParty/SellerParty/Party/PartyID/Identifier/Ident").InnerText);
-                        GLNContratoForn = Convert.ToString(XmlDoc.SelectSingleNode("/Invoice/InvoiceHeader/InvoiceParty/BuyerParty/Party/PartyID/Identifier/Ident").InnerText);
+                        GLNEntidade = XmlDoc.SelectSingleNode("/Invoice/InvoiceHeader/InvoiceParty/SellerParty/Party/PartyID/Identifier/Ident").InnerText;
+                        GLNContratoClie = XmlDoc.SelectSingleNode("/Invoice/InvoiceHeader/InvoiceParty/SellerParty/Party/PartyID/Identifier/Ident").InnerText;
+                        GLNContratoForn = XmlDoc.SelectSingleNode("/Invoice/InvoiceHeader/InvoiceParty/BuyerParty/Party/PartyID/Identifier/Ident").InnerText;
                         break;
 
                     case "385":
 
                         // REMADV - REMITTANCE ADVICE
 
-                        GLNEntidade = Convert.ToString(XmlDoc.SelectSingleNode("/RemittanceAdvice/RemittanceAdviceHeader/PaymentParty/PayerParty/PartyID/Identifier/Ident").InnerText);
-                        GLNContratoClie = Convert.ToString(XmlDoc.SelectSingleNode("/RemittanceAdvice/RemittanceAdviceHeader/PaymentParty/PayerParty/PartyID/Identifier/Ident").InnerText);
-                        GLNContratoForn = Convert.ToString(XmlDoc.SelectSingleNode("/RemittanceAdvice/RemittanceAdviceHeader/PaymentParty/PayeeParty/Party/PartyID/Identifier/Ident").InnerText);
+                        GLNEntidade = XmlDoc.SelectSingleNode("/RemittanceAdvice/RemittanceAdviceHeader/PaymentParty/PayerParty/PartyID/Identifier/Ident").InnerText;
+                        GLNContratoClie = XmlDoc.SelectSingleNode("/RemittanceAdvice/RemittanceAdviceHeader/PaymentParty/PayerParty/PartyID/Identifier/Ident").InnerText;
+                        GLNContratoForn = XmlDoc.SelectSingleNode("/RemittanceAdvice/RemittanceAdviceHeader/PaymentParty/PayeeParty/Party/PartyID/Identifier/Ident").InnerText;
                         break;
 
                     case "701":
 
                         // SLSRPT - DOCUMENTO DE VENDAS
 
-                        GLNEntidade = Convert.ToString(XmlDoc.SelectSingleNode("/SalesReport/SalesReportHeader/SalesReportParty/BuyerParty/Party/PartyID/Identifier/Ident").InnerText);
-                        GLNContratoClie = Convert.ToString(XmlDoc.SelectSingleNode("/SalesReport/SalesReportHeader/SalesReportParty/BuyerParty/Party/PartyID/Identifier/Ident").InnerText);
-                        GLNContratoForn = Convert.ToString(XmlDoc.SelectSingleNode("/SalesReport/SalesReportHeader/SalesReportParty/SellerParty/Party/PartyID/Identifier/Ident").InnerText);
+                        GLNEntidade = XmlDoc.SelectSingleNode("/SalesReport/SalesReportHeader/SalesReportParty/BuyerParty/Party/PartyID/Identifier/Ident").InnerText;
+                        GLNContratoClie = XmlDoc.SelectSingleNode("/SalesReport/SalesReportHeader/SalesReportParty/BuyerParty/Party/PartyID/Identifier/Ident").InnerText;
+                        GLNContratoForn = XmlDoc.SelectSingleNode("/SalesReport/SalesReportHeader/SalesReportParty/SellerParty/Party/PartyID/Identifier/Ident").InnerText;
                         break;
                 }
 
@@ -522,7 +522,7 @@ namespace EVTEVIO
                 // Alterar o primeiro cabeçalho do XML para:
                 // <?xml version="1.0" encoding="ISO-8859-1"?>
 
-                strXmlDocument = Strings.Replace(Convert.ToString(xmlDocOUT.InnerXml), "<?xml version=\"1.0\"?>", "<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>", 1, -1, Microsoft.VisualBasic.CompareMethod.Binary);
+                strXmlDocument = Strings.Replace(xmlDocOUT.InnerXml, "<?xml version=\"1.0\"?>", "<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>", 1, -1, Microsoft.VisualBasic.CompareMethod.Binary);
                 s = strXmlDocument;
 
                 // Limpar variaveis de memoria

@@ -6,7 +6,6 @@ using StdBE100;
 using StdPlatBS100;
 using UpgradeHelpers.Helpers;
 #pragma warning disable 0219, 0162
-// BEGIN: Set of helper methods for Global Module
 namespace EVTEVIO
 {
 	internal static partial class modBSFormatoFuncoes
@@ -85,7 +84,7 @@ namespace EVTEVIO
 		/// </summary>
 		internal static bool LocalizacaoActualPortugal(ErpBS100.ErpBusinessService Motor)
 		{
-			bool result = (bool) false;
+			bool result = false;
 			result = result || Motor.Contexto.LocalizacaoSede == StdBE100.StdBETipos.EnumLocalizacaoSede._Continente;
 			result = result || Motor.Contexto.LocalizacaoSede == StdBE100.StdBETipos.EnumLocalizacaoSede._Madeira;
 			result = result || Motor.Contexto.LocalizacaoSede == StdBE100.StdBETipos.EnumLocalizacaoSede._Açores;
@@ -93,4 +92,3 @@ namespace EVTEVIO
 		}
 	}
 }
-// END: Set of helper methods for Global Module
