@@ -20,11 +20,11 @@ namespace EVTEVIO
         private void ConstroiDocumentoSALESREPORT(System.Xml.XmlDocument objXmlDoc)
         {
 
-            System.Xml.XmlNodeList objXmlNode = null;
-            System.Xml.XmlNodeList objXmlNodeList = null;
-            System.Xml.XmlNode objXmlListNode = null;
+            System.Xml.XmlNodeList objXmlNos = null;
+            System.Xml.XmlNodeList objXmlItens = null;
+            System.Xml.XmlNode objXmlItem = null;
             string stLinhaErro = "";
-            string linhaDatasDescarga = "";
+            string linhaDataValidade = "";
 
             bool bLinhaTemRefCli;
             bool bIgnora;
@@ -35,7 +35,6 @@ namespace EVTEVIO
             double qtd = 0;
             double Pvp;
             double PvpOrigem;
-            double Pnt = 0;
             int iNumLinha;
             try
             {
@@ -43,47 +42,47 @@ namespace EVTEVIO
                 m_objErpBSO.Vendas.Documentos.PreencheDadosRelacionados((VndBE100.VndBEDocumentoVenda)m_objDocumento, ref nEdita);
                 m_objDocumento.CamposUtil["CDU_TipoFacturaJM"].Valor = "CON";
 
-                objXmlNode = objXmlDoc.SelectNodes("/SalesReport/SalesReportHeader/SalesReportID");
+                objXmlNos = objXmlDoc.SelectNodes("/SalesReport/SalesReportHeader/SalesReportID");
                 // The report ID is mandatory because it becomes the document reference. A report
                 // without one is rejected before any line is built.
-                if (objXmlNode.Count == 0)
+                if (objXmlNos.Count == 0)
                     throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiDocumentoSALESREPORT", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13960, "GCP"));
-                m_objDocumento.Referencia = objXmlNode.Item(0).InnerText;
+                m_objDocumento.Referencia = objXmlNos.Item(0).InnerText;
 
-                objXmlNode = objXmlDoc.SelectNodes("/SalesReport/SalesReportHeader/SalesReportIssueDate");
-                if (objXmlNode.Count == 0)
+                objXmlNos = objXmlDoc.SelectNodes("/SalesReport/SalesReportHeader/SalesReportIssueDate");
+                if (objXmlNos.Count == 0)
                     throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiDocumentoORDER", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13961, "GCP"));
 
                 // The same issue date string fills both the document date and CDU_DataAlteracaoJM.
                 // The load and unload dates set below are both taken from this document date.
-                m_objDocumento.DataDoc = modBSFormatoFuncoes.GetDateFromString(objXmlNode.Item(0).InnerText, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000);
-                m_objDocumento.CamposUtil["CDU_DataAlteracaoJM"].Valor = modBSFormatoFuncoes.GetDateFromString(objXmlNode.Item(0).InnerText, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000);
+                m_objDocumento.DataDoc = modBSFormatoFuncoes.GetDateFromString(objXmlNos.Item(0).InnerText, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000);
+                m_objDocumento.CamposUtil["CDU_DataAlteracaoJM"].Valor = modBSFormatoFuncoes.GetDateFromString(objXmlNos.Item(0).InnerText, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000);
 
                 //Datas de Carga/Descarga
                 modBSFormatoFuncoes.PreencheDatasCargaDescargaDocumento(m_objErpBSO, m_objDocumento, "V", Convert.ToDateTime(m_objDocumento.DataDoc), Convert.ToDateTime(m_objDocumento.DataDoc));
 
                 // Validity dates are optional. Each one present becomes a comment line on the
                 // document, not an item line.
-                objXmlNode = objXmlDoc.SelectNodes("/SalesReport/SalesReportHeader/ValidityDates/StartDate");
-                if (objXmlNode.Count > 0)
+                objXmlNos = objXmlDoc.SelectNodes("/SalesReport/SalesReportHeader/ValidityDates/StartDate");
+                if (objXmlNos.Count > 0)
                 {
-                    linhaDatasDescarga = "Data Inicial:" + DateTimeHelper.ToString(modBSFormatoFuncoes.GetDateFromString(objXmlNode.Item(0).InnerText, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000));
+                    linhaDataValidade = "Data Inicial:" + DateTimeHelper.ToString(modBSFormatoFuncoes.GetDateFromString(objXmlNos.Item(0).InnerText, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000));
                     //Adiciona a linha no documento
-                    m_objErpBSO.Vendas.Documentos.AdicionaLinhaEspecial((VndBE100.VndBEDocumentoVenda)m_objDocumento, BasBE100.BasBETiposGcp.vdTipoLinhaEspecial.vdTLEComentarioAntesApos, 0, linhaDatasDescarga);
+                    m_objErpBSO.Vendas.Documentos.AdicionaLinhaEspecial((VndBE100.VndBEDocumentoVenda)m_objDocumento, BasBE100.BasBETiposGcp.vdTipoLinhaEspecial.vdTLEComentarioAntesApos, 0, linhaDataValidade);
                 }
 
-                objXmlNode = objXmlDoc.SelectNodes("/SalesReport/SalesReportHeader/ValidityDates/EndDate");
-                if (objXmlNode.Count > 0)
+                objXmlNos = objXmlDoc.SelectNodes("/SalesReport/SalesReportHeader/ValidityDates/EndDate");
+                if (objXmlNos.Count > 0)
                 {
-                    linhaDatasDescarga = "Data Final:" + DateTimeHelper.ToString(modBSFormatoFuncoes.GetDateFromString(objXmlNode.Item(0).InnerText, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000));
+                    linhaDataValidade = "Data Final:" + DateTimeHelper.ToString(modBSFormatoFuncoes.GetDateFromString(objXmlNos.Item(0).InnerText, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000));
                     //Adiciona a linha no documento
-                    m_objErpBSO.Vendas.Documentos.AdicionaLinhaEspecial((VndBE100.VndBEDocumentoVenda)m_objDocumento, BasBE100.BasBETiposGcp.vdTipoLinhaEspecial.vdTLEComentarioAntesApos, 0, linhaDatasDescarga);
+                    m_objErpBSO.Vendas.Documentos.AdicionaLinhaEspecial((VndBE100.VndBEDocumentoVenda)m_objDocumento, BasBE100.BasBETiposGcp.vdTipoLinhaEspecial.vdTLEComentarioAntesApos, 0, linhaDataValidade);
                 }
 
-                objXmlNode = objXmlDoc.SelectNodes("/SalesReport/SalesReportHeader/SalesReportParty/SellerParty/Party/PartyID/Identifier/Ident");
-                if (objXmlNode.Count > 0)
+                objXmlNos = objXmlDoc.SelectNodes("/SalesReport/SalesReportHeader/SalesReportParty/SellerParty/Party/PartyID/Identifier/Ident");
+                if (objXmlNos.Count > 0)
                 {
-                    m_objDocumento.CamposUtil["CDU_CodigoLocalizacao"].Valor = objXmlNode.Item(0).InnerText;
+                    m_objDocumento.CamposUtil["CDU_CodigoLocalizacao"].Valor = objXmlNos.Item(0).InnerText;
                 }
 
 
@@ -95,8 +94,8 @@ namespace EVTEVIO
 
 
 
-                objXmlNodeList = objXmlDoc.SelectNodes("/SalesReport/SalesReportDetail/ListOfItemDetail/ItemDetail");
-                for (int i = 0; i <= (objXmlNodeList.Count - 1); i++)
+                objXmlItens = objXmlDoc.SelectNodes("/SalesReport/SalesReportDetail/ListOfItemDetail/ItemDetail");
+                for (int i = 0; i <= (objXmlItens.Count - 1); i++)
                 {
                     // Incremented before the line is added, so GetEdita(iNumLinha) below addresses
                     // the line added for this item (1-based).
@@ -105,17 +104,17 @@ namespace EVTEVIO
                     qtd = 0;
                     stRefCli = "";
                     stRefFor = "";
-                    objXmlListNode = objXmlNodeList.Item(i);
+                    objXmlItem = objXmlItens.Item(i);
 
-                    objXmlNode = objXmlListNode.SelectNodes("BaseItemDetail/ItemIdentifiers/PartNumbers/BuyerPartNumber/PartNum/PartID");
-                    if (objXmlNode.Count > 0)
+                    objXmlNos = objXmlItem.SelectNodes("BaseItemDetail/ItemIdentifiers/PartNumbers/BuyerPartNumber/PartNum/PartID");
+                    if (objXmlNos.Count > 0)
                     {
-                        stRefCli = objXmlNode.Item(0).InnerText;
+                        stRefCli = objXmlNos.Item(0).InnerText;
                     }
-                    objXmlNode = objXmlListNode.SelectNodes("BaseItemDetail/ItemIdentifiers/PartNumbers/StandardPartNumber/ProductIdentifierCoded/ProductIdentifier");
-                    if (objXmlNode.Count > 0)
+                    objXmlNos = objXmlItem.SelectNodes("BaseItemDetail/ItemIdentifiers/PartNumbers/StandardPartNumber/ProductIdentifierCoded/ProductIdentifier");
+                    if (objXmlNos.Count > 0)
                     {
-                        stRefFor = objXmlNode.Item(0).InnerText;
+                        stRefFor = objXmlNos.Item(0).InnerText;
                     }
 
                     //PROCURA ARTIGO NA TABELA
@@ -141,40 +140,28 @@ namespace EVTEVIO
 
                     if (Strings.Len(stArtigo) > 0)
                     {
-                        objXmlNode = objXmlListNode.SelectNodes("BaseItemDetail/TotalQuantity/Quantity/QuantityValue");
-                        if (objXmlNode.Count > 0)
+                        objXmlNos = objXmlItem.SelectNodes("BaseItemDetail/TotalQuantity/Quantity/QuantityValue");
+                        if (objXmlNos.Count > 0)
                         {
-                            qtd = double.Parse(modBSFormatoFuncoes.DaXmlValor(objXmlNode.Item(0).InnerText));
+                            qtd = double.Parse(modBSFormatoFuncoes.DaXmlValor(objXmlNos.Item(0).InnerText));
                         }
 
-                        objXmlNode = objXmlListNode.SelectNodes("BaseItemDetail/TotalQuantity/Quantity/UnitOfMeasurement/UOMCoded");
+                        objXmlNos = objXmlItem.SelectNodes("BaseItemDetail/TotalQuantity/Quantity/UnitOfMeasurement/UOMCoded");
                         string stUnidade = "";
                         // The partner's unit code is translated to an ERP unit. A code with no
                         // mapping aborts the whole document, and the message shows the code as it
                         // appeared in the XML.
-                        stUnidade = m_MapUnidades.DaUnidadePRI(objXmlNode.Item(0).InnerText);
+                        stUnidade = m_MapUnidades.DaUnidadePRI(objXmlNos.Item(0).InnerText);
 
                         if (Strings.Len(stUnidade) == 0)
                         {
-                            throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiDocumentoORDER", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13966, "GCP"), objXmlNode.Item(0).InnerText));
+                            throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiDocumentoORDER", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13966, "GCP"), objXmlNos.Item(0).InnerText));
                         }
 
                         //Preco da Linha do documento
-                        objXmlNode = objXmlListNode.SelectNodes("PricingDetail/ListOfPrice/Price/UnitPrice/UnitPriceValue");
-                        PvpOrigem = objXmlNode.Count > 0 ? double.Parse(modBSFormatoFuncoes.DaXmlValor(objXmlNode.Item(0).InnerText)) : 0;
+                        objXmlNos = objXmlItem.SelectNodes("PricingDetail/ListOfPrice/Price/UnitPrice/UnitPriceValue");
+                        PvpOrigem = objXmlNos.Count > 0 ? double.Parse(modBSFormatoFuncoes.DaXmlValor(objXmlNos.Item(0).InnerText)) : 0;
                         Pvp = PvpOrigem;
-
-                        if (objXmlNode.Count > 0)
-                        {
-                            Pnt = double.Parse(modBSFormatoFuncoes.DaXmlValor(objXmlNode.Item(0).InnerText));
-                        }
-
-
-
-
-
-
-
 
                         string stLote = "";
                         string stnumserie = "";
@@ -194,10 +181,10 @@ namespace EVTEVIO
                         m_objDocumento.Linhas.GetEdita(iNumLinha).Unidade = stUnidade;
 
                         //definir num "ordem"
-                        objXmlNode = objXmlListNode.SelectNodes("BaseItemDetail/LineItemNum/BuyerLineItemNum");
+                        objXmlNos = objXmlItem.SelectNodes("BaseItemDetail/LineItemNum/BuyerLineItemNum");
                         // Parsed as double first, so a value such as "10.0" is accepted and stored
                         // as 10.
-                        m_objDocumento.Linhas.GetEdita(iNumLinha).B2BNumLinhaOrig = Convert.ToInt32(double.Parse(objXmlNode.Item(0).InnerText));
+                        m_objDocumento.Linhas.GetEdita(iNumLinha).B2BNumLinhaOrig = Convert.ToInt32(double.Parse(objXmlNos.Item(0).InnerText));
 
                         bIgnora = false;
 
@@ -243,10 +230,10 @@ namespace EVTEVIO
                         }
                         else
                         {
-                            objXmlNode = objXmlListNode.SelectNodes("BaseItemDetail/ItemIdentifiers/ItemDescription");
-                            if (objXmlNode.Count > 0)
+                            objXmlNos = objXmlItem.SelectNodes("BaseItemDetail/ItemIdentifiers/ItemDescription");
+                            if (objXmlNos.Count > 0)
                             {
-                                m_objDocumento.Linhas.GetEdita(iNumLinha).Descricao = objXmlNode.Item(0).InnerText;
+                                m_objDocumento.Linhas.GetEdita(iNumLinha).Descricao = objXmlNos.Item(0).InnerText;
                             }
                             else
                             {
@@ -278,9 +265,9 @@ namespace EVTEVIO
                     throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiDocumentoORDER", stLinhaErro);
                 }
 
-                objXmlNode = null;
-                objXmlNodeList = null;
-                objXmlListNode = null;
+                objXmlNos = null;
+                objXmlItens = null;
+                objXmlItem = null;
 
             }
             catch
