@@ -25,7 +25,7 @@ namespace EVTEVIO
 		{
 			string functionReturnValue = "";
 			int x = 0;
-			functionReturnValue = Convert.ToString(Convert.ToString(m_objErpBSO.Base.CommunicationsManager.Params.EnderecoMail));
+			functionReturnValue = Convert.ToString(m_objErpBSO.Base.CommunicationsManager.Params.EnderecoMail);
 
 			if (SemServidor)
 			{
@@ -114,7 +114,7 @@ namespace EVTEVIO
 						myXMLNodeList = myXMLDocument.SelectNodes("/SalesReport/SalesReportHeader/SalesReportReferences/OtherOrderReferences/ListOfReferenceCoded/ReferenceCoded/PrimaryReference/Reference/RefNum");
 						break;
 					default:
-						throw new ExpectedException(3000, "_DaReferenciaMensaGem", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13978, "GCP"), new object[] { strB2BTipoDoc }));
+						throw new ExpectedException(3000, "_DaReferenciaMensagem", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13978, "GCP"), new object[] { strB2BTipoDoc }));
 				}
 				if (myXMLNodeList.Count == 0)
 				{
@@ -405,7 +405,7 @@ namespace EVTEVIO
 					return functionReturnValue;
 				}
 				myXMLDocument = new System.Xml.XmlDocument();
-				strXMLMapping = Convert.ToString(ReflectionHelper.GetPrimitiveValue<string>(m_objErpBSO.TransaccoesElectronicas.TransB2BFormatos.DaValorAtributo(strIdTransB2BFormato, "XMLParametros")));
+				strXMLMapping = ReflectionHelper.GetPrimitiveValue<string>(m_objErpBSO.TransaccoesElectronicas.TransB2BFormatos.DaValorAtributo(strIdTransB2BFormato, "XMLParametros"));
 				try
 				{
 					myXMLDocument.LoadXml(strXMLMapping);

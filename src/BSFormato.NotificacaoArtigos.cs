@@ -229,7 +229,7 @@ namespace EVTEVIO
                 // attribute, so it is put back by text replacement. Replace starts at position 1
                 // with a count of -1 (all occurrences) and a binary, case-sensitive match, so only
                 // that exact spelling is rewritten.
-                GeraMessageStatus = Strings.Replace(Convert.ToString(xmlDoc.InnerXml), "<?xml version=\"1.0\"?>", "<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>", 1, -1, CompareMethod.Binary);
+                GeraMessageStatus = Strings.Replace(xmlDoc.InnerXml, "<?xml version=\"1.0\"?>", "<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>", 1, -1, CompareMethod.Binary);
 
                 xmlDecNode = null;
                 xmlDoc = null;
@@ -422,11 +422,11 @@ namespace EVTEVIO
                 // The receipt is serialised and its declaration restored before Base64 encoding,
                 // so the encoded text is a complete XML document with its ISO-8859-1 declaration.
                 // The outer envelope carries it only as opaque text inside DocumentData.
-                xmlDocDatanode.InnerText = Base64Codifica(Strings.Replace(Convert.ToString(xmlContainerDoc.InnerXml), "<?xml version=\"1.0\"?>", "<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>", 1, -1, CompareMethod.Binary));
+                xmlDocDatanode.InnerText = Base64Codifica(Strings.Replace(xmlContainerDoc.InnerXml, "<?xml version=\"1.0\"?>", "<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>", 1, -1, CompareMethod.Binary));
 
                 // Same declaration repair as for the receipt, applied to the outer EMessage
                 // envelope after DocumentData has been filled in.
-                GeraMessageAcknowledgement = Strings.Replace(Convert.ToString(xmlDoc.InnerXml), "<?xml version=\"1.0\"?>", "<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>", 1, -1, CompareMethod.Binary);
+                GeraMessageAcknowledgement = Strings.Replace(xmlDoc.InnerXml, "<?xml version=\"1.0\"?>", "<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>", 1, -1, CompareMethod.Binary);
 
                 xmlDecNode = null;
                 xmlDoc = null;
