@@ -24,15 +24,15 @@ namespace EVTEVIO
             XmlDocument objXmlDoc2 = null;
             XmlNodeList objXMLList = null;
             XmlNodeList objXMLList2 = null;
-            VndBE100.VndBELinhaDocumentoVenda objLinhaCompra = null;
+            VndBE100.VndBELinhaDocumentoVenda objLinhaVenda = null;
             int iTipoDoc = 0;
             string sValor = "";
             string sGLN = "";
             string sGLNEntrega = "";
-            string sVar2 = "";
-            string sVar3 = "";
+            string sLote = "";
+            string sFormato = "";
             string sUnidade = "";
-            DateTime d = default(DateTime);
+            DateTime dValidadeLote = default(DateTime);
             StdBE100.StdBECampos dadosDoArtigo = null;
             int iNumLinhasNorm = 0;
             string sUnidadeBase = "";
@@ -144,13 +144,13 @@ namespace EVTEVIO
                     iTipoDoc = UpgradeHelpers.Helpers.ReflectionHelper.GetPrimitiveValue<int>(m_objErpBSO.Vendas.TabVendas.DaValorAtributo(Convert.ToString(m_objDocumento.Tipodoc), "TipoDocumento"));
                     switch (iTipoDoc)
                     {
-                        case 3: // Guia de remessa
+                        case (int)TTEConstantes.GCPTipoDocumento.gcpdocStk_Transporte: // Guia de remessa
                             {
                                 objXMLList.Item(0).InnerText = "DeliveryNote";
                                 break;
                             }
 
-                        case 4: // Fatura
+                        case (int)TTEConstantes.GCPTipoDocumento.GCPdocfinanceiro: // Fatura
                             {
                                 objXMLList.Item(0).InnerText = "Invoice";
                                 break;
@@ -374,12 +374,12 @@ namespace EVTEVIO
                 for (int i = 1; i <= Convert.ToDouble(m_objDocumento.Linhas.NumItens); i++)
                 {
                     // Document lines are indexed from 1 to NumItens inclusive.
-                    objLinhaCompra = (VndBE100.VndBELinhaDocumentoVenda)m_objDocumento.Linhas.GetEdita(i);
+                    objLinhaVenda = (VndBE100.VndBELinhaDocumentoVenda)m_objDocumento.Linhas.GetEdita(i);
 
                     // Lines for the article IEC and lines of type 60 or 65 produce no detail
                     // block. Only the lines that pass this test are counted, so NumberOfLines
                     // matches the number of appended blocks.
-                    if ((objLinhaCompra.Artigo != "IEC" && objLinhaCompra.TipoLinha != "60" && objLinhaCompra.TipoLinha != "65"))
+                    if ((objLinhaVenda.Artigo != "IEC" && objLinhaVenda.TipoLinha != TTEConstantes.LINHA_COMENTARIO && objLinhaVenda.TipoLinha != TTEConstantes.LINHA_COMENTARIO_ARTIGO))
                     {
                         iNumLinhasNorm = iNumLinhasNorm + 1;
 
@@ -408,13 +408,13 @@ namespace EVTEVIO
                         }
                         // Each line must carry the line number of the originating B2B order. Zero
                         // means it has none, and the whole document is rejected.
-                        if (objLinhaCompra.B2BNumLinhaOrig == 0)
+                        if (objLinhaVenda.B2BNumLinhaOrig == 0)
                         {
                             throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiXmlASN", m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13893, "GCP"));
                         }
                         else
                         {
-                            objXMLList.Item(0).InnerText = Convert.ToString(objLinhaCompra.B2BNumLinhaOrig);
+                            objXMLList.Item(0).InnerText = Convert.ToString(objLinhaVenda.B2BNumLinhaOrig);
                         }
 
                         // Preencher Referência do Artigo
@@ -425,18 +425,18 @@ namespace EVTEVIO
                         }
                         else
                         {
-                            objXMLList.Item(0).InnerText = objLinhaCompra.Artigo;
+                            objXMLList.Item(0).InnerText = objLinhaVenda.Artigo;
                         }
 
                         // Código de barras e Unidade Base do Artigo
-                        dadosDoArtigo = m_objErpBSO.Base.Artigos.DaValorAtributos(objLinhaCompra.Artigo, "CodBarras", "UnidadeBase");
+                        dadosDoArtigo = m_objErpBSO.Base.Artigos.DaValorAtributos(objLinhaVenda.Artigo, "CodBarras", "UnidadeBase");
 
                         // A null result means the article was not found. This is checked before
                         // any attribute is read from it.
                         if (dadosDoArtigo == null)
                         {
                             throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiXmlASN", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13896, "GCP"),
-                                objLinhaCompra.Artigo)); // "O artigo '" & objLinhaCompra.Artigo & "' não existe na base de dados !"
+                                objLinhaVenda.Artigo)); // "O artigo '" & objLinhaVenda.Artigo & "' não existe na base de dados !"
                         }
 
                         // A null base unit becomes an empty string, so the comparisons and lookups
@@ -453,21 +453,21 @@ namespace EVTEVIO
                         {
                             // An article barcode that is null is treated as empty, so the length
                             // checks below work.
-                            sValor = Convert.ToString(UpgradeHelpers.Helpers.ReflectionHelper.GetPrimitiveValue<string>(dadosDoArtigo["CodBarras"].Valor)) ?? "";
+                            sValor = UpgradeHelpers.Helpers.ReflectionHelper.GetPrimitiveValue<string>(dadosDoArtigo["CodBarras"].Valor) ?? "";
                         }
 
                         // Verifica se a entidade utiliza os códigos de barras dos artigos do parceiro
-                        sVar3 = "eTrans";
-                        // sVar3 is passed by reference, so it is set again before each call in
+                        sFormato = "eTrans";
+                        // sFormato is passed by reference, so it is set again before each call in
                         // case the callee changes it.
-                        bUtilArtigosParceiro = m_objErpBSO.DSO.Plat.Utils.FBool(modBSFormatoFuncoes.DaValorAtributoComunicacaoEntidade(m_objErpBSO, ref sVar3, Convert.ToString(m_objDocumento.TipoEntidade), Convert.ToString(m_objDocumento.Entidade), "B2BUtilArtigosParceiro"));
+                        bUtilArtigosParceiro = m_objErpBSO.DSO.Plat.Utils.FBool(modBSFormatoFuncoes.DaValorAtributoComunicacaoEntidade(m_objErpBSO, ref sFormato, Convert.ToString(m_objDocumento.TipoEntidade), Convert.ToString(m_objDocumento.Entidade), "B2BUtilArtigosParceiro"));
                         // Barcode precedence: the barcode from the partner article mapping wins if
                         // present, otherwise the article's own barcode is used. The article
                         // barcode is read first, so it is available as the fallback.
                         if (bUtilArtigosParceiro)
                         {
-                            sVar3 = "eTrans";
-                            sEntidadeParceiro = m_objErpBSO.DSO.Plat.Utils.FStr(modBSFormatoFuncoes.DaValorAtributoComunicacaoEntidade(m_objErpBSO, ref sVar3, Convert.ToString(m_objDocumento.TipoEntidade), Convert.ToString(m_objDocumento.Entidade), "B2BArtigosParceiro"));
+                            sFormato = "eTrans";
+                            sEntidadeParceiro = m_objErpBSO.DSO.Plat.Utils.FStr(modBSFormatoFuncoes.DaValorAtributoComunicacaoEntidade(m_objErpBSO, ref sFormato, Convert.ToString(m_objDocumento.TipoEntidade), Convert.ToString(m_objDocumento.Entidade), "B2BArtigosParceiro"));
                             // An empty partner setting means the document entity's own article
                             // mapping is used.
                             if (Microsoft.VisualBasic.Strings.Len(sEntidadeParceiro) == 0)
@@ -475,7 +475,7 @@ namespace EVTEVIO
                                 sEntidadeParceiro = Convert.ToString(m_objDocumento.Entidade);
                             }
 
-                            sCodBarrasEntidade = m_objErpBSO.DSO.Plat.Utils.FStr(m_objErpBSO.Base.ArtigosClientes.DaValorAtributo(objLinhaCompra.Artigo, sEntidadeParceiro, "CDU_CodBarrasEntidade"));
+                            sCodBarrasEntidade = m_objErpBSO.DSO.Plat.Utils.FStr(m_objErpBSO.Base.ArtigosClientes.DaValorAtributo(objLinhaVenda.Artigo, sEntidadeParceiro, "CDU_CodBarrasEntidade"));
                             if (Microsoft.VisualBasic.Strings.Len(sCodBarrasEntidade) == 0)
                             {
                                 if (Microsoft.VisualBasic.Strings.Len(sValor) == 0)
@@ -485,9 +485,9 @@ namespace EVTEVIO
                                     // is missing.
                                     if (sEntidadeParceiro == Convert.ToString(m_objDocumento.Entidade))
                                     {
-                                        throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiXmlASN", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(135, "TTE"), m_objDocumento.Entidade, objLinhaCompra.Artigo));
+                                        throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiXmlASN", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(135, "TTE"), m_objDocumento.Entidade, objLinhaVenda.Artigo));
                                     }
-                                    throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiXmlASN", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(136, "TTE"), m_objDocumento.Entidade, sEntidadeParceiro, objLinhaCompra.Artigo));
+                                    throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiXmlASN", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(136, "TTE"), m_objDocumento.Entidade, sEntidadeParceiro, objLinhaVenda.Artigo));
                                 }
                             }
                             else
@@ -501,14 +501,14 @@ namespace EVTEVIO
                         if (Microsoft.VisualBasic.Strings.Len(sValor) == 0)
                         {
                             throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiXmlASN", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13932, "GCP"),
-                                objLinhaCompra.Artigo));
+                                objLinhaVenda.Artigo));
                         }
                         // objXMLList still holds the barcode node selected above. No other query
                         // may run between that selection and this assignment.
                         objXMLList.Item(0).InnerText = sValor;
 
                         // Verifica se o artigo usa unidade alternativa para a entidade
-                        bUnidadeAlternativa = m_objErpBSO.TransaccoesElectronicas.B2BEntidadeUNIntegracao.Existe(Convert.ToString(m_objDocumento.TipoEntidade), Convert.ToString(m_objDocumento.Entidade), objLinhaCompra.Artigo);
+                        bUnidadeAlternativa = m_objErpBSO.TransaccoesElectronicas.B2BEntidadeUNIntegracao.Existe(Convert.ToString(m_objDocumento.TipoEntidade), Convert.ToString(m_objDocumento.Entidade), objLinhaVenda.Artigo);
 
                         objXMLList = objXmlDoc2.SelectNodes(@"ASNItemDetail/ASNBaseItemDetail/ItemIdentifiers/ItemDescription");
                         if (objXMLList.Count == 0)
@@ -517,7 +517,7 @@ namespace EVTEVIO
                         }
                         else
                         {
-                            objXMLList.Item(0).InnerText = objLinhaCompra.Descricao;
+                            objXMLList.Item(0).InnerText = objLinhaVenda.Descricao;
                         }
 
                         // Enviar informação referente à quantidade
@@ -533,11 +533,11 @@ namespace EVTEVIO
                             // quantity.
                             if (bUnidadeAlternativa)
                             {
-                                dQuantidadeAlt = m_objErpBSO.DSO.Plat.Utils.FDbl(objLinhaCompra.CamposUtil["CDU_QuantidadeAlternativa"].Valor);
+                                dQuantidadeAlt = m_objErpBSO.DSO.Plat.Utils.FDbl(objLinhaVenda.CamposUtil["CDU_QuantidadeAlternativa"].Valor);
                             }
                             else
                             {
-                                dQuantidadeAlt = objLinhaCompra.Quantidade;
+                                dQuantidadeAlt = objLinhaVenda.Quantidade;
                             }
                             // Quantities are written through the shared formatter with 3 decimal
                             // places.
@@ -556,17 +556,17 @@ namespace EVTEVIO
                             {
                                 // Both units go through the partner unit map. An unmapped unit
                                 // returns an empty string and stops the document below.
-                                sUnidade = m_MapUnidades.DaUnidadeJM(m_objErpBSO.DSO.Plat.Utils.FStr(objLinhaCompra.CamposUtil["CDU_UnidadeAlternativa"].Valor));
+                                sUnidade = m_MapUnidades.DaUnidadeJM(m_objErpBSO.DSO.Plat.Utils.FStr(objLinhaVenda.CamposUtil["CDU_UnidadeAlternativa"].Valor));
                             }
                             else
                             {
-                                sUnidade = m_MapUnidades.DaUnidadeJM(objLinhaCompra.Unidade);
+                                sUnidade = m_MapUnidades.DaUnidadeJM(objLinhaVenda.Unidade);
                             }
                             // The document fails when the map has no partner code for the unit.
                             if (Microsoft.VisualBasic.Strings.Len(sUnidade) == 0)
                             {
-                                throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroixmlASN", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13900, "GCP"),
-                                    objLinhaCompra.Unidade));
+                                throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiXmlASN", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13900, "GCP"),
+                                    objLinhaVenda.Unidade));
                             }
                             objXMLList.Item(0).InnerText = sUnidade;
                         }
@@ -581,13 +581,13 @@ namespace EVTEVIO
                         {
                             // A packaging quantity of zero, including an empty field, falls back
                             // to the line quantity.
-                            if (m_objErpBSO.DSO.Plat.Utils.FDbl(objLinhaCompra.CamposUtil["CDU_QuantEmbalagens"].Valor) != 0)
+                            if (m_objErpBSO.DSO.Plat.Utils.FDbl(objLinhaVenda.CamposUtil["CDU_QuantEmbalagens"].Valor) != 0)
                             {
-                                objXMLList.Item(0).InnerText = modBSFormatoFuncoes.FormataValor((m_objErpBSO.DSO.Plat.Utils.FDbl(objLinhaCompra.CamposUtil["CDU_QuantEmbalagens"].Valor)), 3);
+                                objXMLList.Item(0).InnerText = modBSFormatoFuncoes.FormataValor((m_objErpBSO.DSO.Plat.Utils.FDbl(objLinhaVenda.CamposUtil["CDU_QuantEmbalagens"].Valor)), 3);
                             }
                             else
                             {
-                                objXMLList.Item(0).InnerText = modBSFormatoFuncoes.FormataValor(objLinhaCompra.Quantidade, 3);
+                                objXMLList.Item(0).InnerText = modBSFormatoFuncoes.FormataValor(objLinhaVenda.Quantidade, 3);
                             }
                         }
 
@@ -600,18 +600,18 @@ namespace EVTEVIO
                         {
                             // A packaging unit typed on the line is written as it stands, without
                             // going through the unit map. Only the fallback line unit is mapped.
-                            if (Microsoft.VisualBasic.Strings.Len(m_objErpBSO.DSO.Plat.Utils.FStr(objLinhaCompra.CamposUtil["CDU_UMQuantEmbalagens"].Valor)) > 0)
+                            if (Microsoft.VisualBasic.Strings.Len(m_objErpBSO.DSO.Plat.Utils.FStr(objLinhaVenda.CamposUtil["CDU_UMQuantEmbalagens"].Valor)) > 0)
                             {
-                                sUnidade = m_objErpBSO.DSO.Plat.Utils.FStr(objLinhaCompra.CamposUtil["CDU_UMQuantEmbalagens"].Valor);
+                                sUnidade = m_objErpBSO.DSO.Plat.Utils.FStr(objLinhaVenda.CamposUtil["CDU_UMQuantEmbalagens"].Valor);
                             }
                             else
                             {
-                                sUnidade = m_MapUnidades.DaUnidadeJM(objLinhaCompra.Unidade);
+                                sUnidade = m_MapUnidades.DaUnidadeJM(objLinhaVenda.Unidade);
                             }
 
                             if (Microsoft.VisualBasic.Strings.Len(sUnidade) == 0)
                             {
-                                throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroixmlASN", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13900, "GCP"),
+                                throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiXmlASN", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13900, "GCP"),
                                     sUnidadeBase));
                             }
                             objXMLList.Item(0).InnerText = sUnidade;
@@ -625,15 +625,15 @@ namespace EVTEVIO
                         }
                         else
                         {
-                            sVar2 = Convert.ToString(objLinhaCompra.Lote);
+                            sLote = Convert.ToString(objLinhaVenda.Lote);
                             // A line without a lot fills no lot fields. Its lot reference is
                             // removed instead.
-                            if (Microsoft.VisualBasic.Strings.Len(sVar2) > 0)
+                            if (Microsoft.VisualBasic.Strings.Len(sLote) > 0)
                             {
-                                objXMLList.Item(0).InnerText = sVar2;
+                                objXMLList.Item(0).InnerText = sLote;
 
                                 // Data validade do lote
-                                d = UpgradeHelpers.Helpers.ReflectionHelper.GetPrimitiveValue<System.DateTime>(m_objErpBSO.Inventario.ArtigosLotes.DaValorAtributo(objLinhaCompra.Artigo, sVar2, "Validade"));
+                                dValidadeLote = UpgradeHelpers.Helpers.ReflectionHelper.GetPrimitiveValue<System.DateTime>(m_objErpBSO.Inventario.ArtigosLotes.DaValorAtributo(objLinhaVenda.Artigo, sLote, "Validade"));
                                 objXMLList = objXmlDoc2.SelectNodes(@"ASNItemDetail/ASNBaseItemDetail/ListOfItemReferences/ListOfReferenceCoded/ReferenceCoded/PrimaryReference/Reference/RefDate");
                                 if (objXMLList.Count == 0)
                                 {
@@ -641,7 +641,7 @@ namespace EVTEVIO
                                 }
                                 else
                                 {
-                                    objXMLList.Item(0).InnerText = modBSFormatoFuncoes.GetStringFromDate(d, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000);
+                                    objXMLList.Item(0).InnerText = modBSFormatoFuncoes.GetStringFromDate(dValidadeLote, modBSFormatoFuncoes.enuXMLDateFormat.AAAAMMDD_T_HHMMSS_0000);
                                 }
                             }
                             else
@@ -665,11 +665,11 @@ namespace EVTEVIO
                                 // With an alternative unit, the factor is the line quantity
                                 // divided by the alternative quantity typed on the line. For
                                 // example, 24 units sent as 2 alternative units gives 12.000.
-                                dFactorAlt = objLinhaCompra.Quantidade / m_objErpBSO.DSO.Plat.Utils.FDbl(objLinhaCompra.CamposUtil["CDU_QuantidadeAlternativa"].Valor);
+                                dFactorAlt = objLinhaVenda.Quantidade / m_objErpBSO.DSO.Plat.Utils.FDbl(objLinhaVenda.CamposUtil["CDU_QuantidadeAlternativa"].Valor);
                             }
                             else
                             {
-                                if (objLinhaCompra.Unidade == sUnidadeBase)
+                                if (objLinhaVenda.Unidade == sUnidadeBase)
                                 {
                                     dFactorAlt = 1;
                                 }
@@ -678,7 +678,7 @@ namespace EVTEVIO
                                     // Without an alternative unit, the factor converts from the
                                     // article's base unit to the line unit. It is 1 when they are
                                     // the same unit, which skips the lookup.
-                                    dFactorAlt = m_objErpBSO.Base.Artigos.DaFactorConversao(objLinhaCompra.Artigo, sUnidadeBase, objLinhaCompra.Unidade);
+                                    dFactorAlt = m_objErpBSO.Base.Artigos.DaFactorConversao(objLinhaVenda.Artigo, sUnidadeBase, objLinhaVenda.Unidade);
                                 }
                             }
 
@@ -698,7 +698,7 @@ namespace EVTEVIO
                             sUnidade = m_MapUnidades.DaUnidadeJM(sUnidadeBase);
                             if (Microsoft.VisualBasic.Strings.Len(sUnidade) == 0)
                             {
-                                throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroixmlASN", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13900, "GCP"),
+                                throw new Primavera.Platform.Exceptions.ExpectedException(3000, "_ConstroiXmlASN", m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13900, "GCP"),
                                     sUnidadeBase));
                             }
                             objXMLList.Item(0).InnerText = sUnidade;
@@ -734,7 +734,7 @@ namespace EVTEVIO
                 objXmlDoc2 = null;
                 objXMLList = null;
                 objXMLList2 = null;
-                objLinhaCompra = null;
+                objLinhaVenda = null;
                 dadosDoArtigo = null;
                 // Success is set only after the last field, so any failure above leaves the result
                 // false.

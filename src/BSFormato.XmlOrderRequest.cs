@@ -247,7 +247,7 @@ namespace EVTEVIO
 					oLinha = (VndBE100.VndBELinhaDocumentoVenda)m_objDocumento.Linhas.GetEdita(lngLinha);
 
 					// Passar o cabeçalho da linha do item no Xml
-					if (Convert.ToString(oLinha.Artigo) != "IEC" && Convert.ToString(oLinha.TipoLinha) != "60" && Convert.ToString(oLinha.TipoLinha) != "65")
+					if (Convert.ToString(oLinha.Artigo) != "IEC" && Convert.ToString(oLinha.TipoLinha) != TTEConstantes.LINHA_COMENTARIO && Convert.ToString(oLinha.TipoLinha) != TTEConstantes.LINHA_COMENTARIO_ARTIGO)
 					{
 						// lngIteracao numbers only the lines actually sent, so BuyerLineItemNum
 						// stays consecutive (1, 2, 3…) even when lines are skipped.

@@ -106,8 +106,8 @@ namespace EVTEVIO
                 // something like "60.0" or " 60" is not.
                 switch (TipoLinha)
                 {
-                    case "60":
-                    case "65":
+                    case TTEConstantes.LINHA_COMENTARIO:
+                    case TTEConstantes.LINHA_COMENTARIO_ARTIGO:
                         return true;
                     default:
                         return false;
