@@ -10,7 +10,7 @@ namespace EVTEVIO
     {
         public bool ContemTipoDoc(string strNumDocAlt)
         {            
-            bool _TrataXML = false;
+            bool blnContemTipoDoc = false;
             string strSQL = "";
             StdBELista objListaVerific = null;
             StdBELista objListaVerificCopia = null;
@@ -49,16 +49,16 @@ namespace EVTEVIO
                     }
                 }
 
-                _TrataXML = existeDocumento;                               
+                blnContemTipoDoc = existeDocumento;                               
                 objListaVerific = null;
                 objListaVerificCopia = null;
                 strSQL = "";
-                return _TrataXML;
+                return blnContemTipoDoc;
             }
             catch
             {                
                 strSQL = "";
-                return _TrataXML;
+                return blnContemTipoDoc;
             }
         }        
 

@@ -18,8 +18,8 @@ namespace EVTEVIO
             XmlNodeList xmlNos = null;                       //Lista de nós do Xml
             // Both totals are held as double after rounding. They are only compared within this
             // method.
-            double objTotalDocumento = 0;                    //Total documento do ficheiro XML
-            double dObjTotalDocumento = 0;                   //Total documento do ERP
+            double dblTotalDocumentoXml = 0;                    //Total documento do ficheiro XML
+            double dblTotalDocumentoERP = 0;                   //Total documento do ERP
 
             try
             {
@@ -62,20 +62,20 @@ namespace EVTEVIO
                         if (xmlNos.Count > 0)
                         {
                             //Efectua a validacao
-                            objTotalDocumento = PrimaveraSupportNetSupport.PInvoke.SafeNative.u2lpri.Arredonda(double.Parse(modBSFormatoFuncoes.DaXmlValor(xmlNos.Item(0).InnerText)), (short)((dynamic)objDoc).Arredondamento);
+                            dblTotalDocumentoXml = PrimaveraSupportNetSupport.PInvoke.SafeNative.u2lpri.Arredonda(double.Parse(modBSFormatoFuncoes.DaXmlValor(xmlNos.Item(0).InnerText)), (short)((dynamic)objDoc).Arredondamento);
                             // The ERP side drops VAT and eco-tax so it can be compared with the
                             // XML amount, and both sides are rounded to the same number of places
                             // so that the exact != test only fires on real differences. For
                             // example, a total of 123.00 less 23.00 VAT and 0.50 eco-tax gives
                             // 99.50, which matches an XML amount of 99.5.
-                            dObjTotalDocumento = PrimaveraSupportNetSupport.PInvoke.SafeNative.u2lpri.Arredonda(Convert.ToDouble(((dynamic)objDoc).TotalDocumento) - Convert.ToDouble(((dynamic)objDoc).TotalIva) - Convert.ToDouble(((dynamic)objDoc).TotalEcotaxa), (short)((dynamic)objDoc).Arredondamento);
+                            dblTotalDocumentoERP = PrimaveraSupportNetSupport.PInvoke.SafeNative.u2lpri.Arredonda(Convert.ToDouble(((dynamic)objDoc).TotalDocumento) - Convert.ToDouble(((dynamic)objDoc).TotalIva) - Convert.ToDouble(((dynamic)objDoc).TotalEcotaxa), (short)((dynamic)objDoc).Arredondamento);
                             // A mismatch only adds a warning. It does not set an error or stop the
                             // document.
-                            if (objTotalDocumento != dObjTotalDocumento)
+                            if (dblTotalDocumentoXml != dblTotalDocumentoERP)
                             {
                                 // The message is filled with the ERP net total, the document
                                 // currency and the XML total, in that order.
-                                strAvisos += m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13956, "GCP"), dObjTotalDocumento, ((dynamic)objDoc).Moeda, objTotalDocumento);
+                                strAvisos += m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13956, "GCP"), dblTotalDocumentoERP, ((dynamic)objDoc).Moeda, dblTotalDocumentoXml);
                             }
                         }
 
@@ -88,13 +88,13 @@ namespace EVTEVIO
                         if (xmlNos.Count > 0)
                         {
                             //Efectua a validacao
-                            objTotalDocumento = PrimaveraSupportNetSupport.PInvoke.SafeNative.u2lpri.Arredonda(double.Parse(modBSFormatoFuncoes.DaXmlValor(xmlNos.Item(0).InnerText)), (short)((dynamic)objDoc).Arredondamento);
+                            dblTotalDocumentoXml = PrimaveraSupportNetSupport.PInvoke.SafeNative.u2lpri.Arredonda(double.Parse(modBSFormatoFuncoes.DaXmlValor(xmlNos.Item(0).InnerText)), (short)((dynamic)objDoc).Arredondamento);
                             // The change-order total is read from the original order summary, so
                             // it is compared with the same net figure as an order.
-                            dObjTotalDocumento = PrimaveraSupportNetSupport.PInvoke.SafeNative.u2lpri.Arredonda(Convert.ToDouble(((dynamic)objDoc).TotalDocumento) - Convert.ToDouble(((dynamic)objDoc).TotalIva) - Convert.ToDouble(((dynamic)objDoc).TotalEcotaxa), (short)((dynamic)objDoc).Arredondamento);
-                            if (objTotalDocumento != dObjTotalDocumento)
+                            dblTotalDocumentoERP = PrimaveraSupportNetSupport.PInvoke.SafeNative.u2lpri.Arredonda(Convert.ToDouble(((dynamic)objDoc).TotalDocumento) - Convert.ToDouble(((dynamic)objDoc).TotalIva) - Convert.ToDouble(((dynamic)objDoc).TotalEcotaxa), (short)((dynamic)objDoc).Arredondamento);
+                            if (dblTotalDocumentoXml != dblTotalDocumentoERP)
                             {
-                                strAvisos += m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13956, "GCP"), dObjTotalDocumento, ((dynamic)objDoc).Moeda, objTotalDocumento);
+                                strAvisos += m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13956, "GCP"), dblTotalDocumentoERP, ((dynamic)objDoc).Moeda, dblTotalDocumentoXml);
                             }
                         }
         
@@ -107,13 +107,13 @@ namespace EVTEVIO
                         if (xmlNos.Count > 0)
                         {
                             //Efectua a validacao
-                            objTotalDocumento = PrimaveraSupportNetSupport.PInvoke.SafeNative.u2lpri.Arredonda(double.Parse(modBSFormatoFuncoes.DaXmlValor(xmlNos.Item(0).InnerText)), (short)((dynamic)objDoc).Arredondamento);
+                            dblTotalDocumentoXml = PrimaveraSupportNetSupport.PInvoke.SafeNative.u2lpri.Arredonda(double.Parse(modBSFormatoFuncoes.DaXmlValor(xmlNos.Item(0).InnerText)), (short)((dynamic)objDoc).Arredondamento);
                             // The invoice compares the total amount payable against the same net
                             // figure.
-                            dObjTotalDocumento = PrimaveraSupportNetSupport.PInvoke.SafeNative.u2lpri.Arredonda(Convert.ToDouble(((dynamic)objDoc).TotalDocumento) - Convert.ToDouble(((dynamic)objDoc).TotalIva) - Convert.ToDouble(((dynamic)objDoc).TotalEcotaxa), (short)((dynamic)objDoc).Arredondamento);
-                            if (objTotalDocumento != dObjTotalDocumento)
+                            dblTotalDocumentoERP = PrimaveraSupportNetSupport.PInvoke.SafeNative.u2lpri.Arredonda(Convert.ToDouble(((dynamic)objDoc).TotalDocumento) - Convert.ToDouble(((dynamic)objDoc).TotalIva) - Convert.ToDouble(((dynamic)objDoc).TotalEcotaxa), (short)((dynamic)objDoc).Arredondamento);
+                            if (dblTotalDocumentoXml != dblTotalDocumentoERP)
                             {
-                                strAvisos += m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13956, "GCP"), dObjTotalDocumento, ((dynamic)objDoc).Moeda, objTotalDocumento);
+                                strAvisos += m_objErpBSO.DSO.Plat.Strings.Formata(m_objErpBSO.DSO.Plat.Localizacao.DaResStringApl(13956, "GCP"), dblTotalDocumentoERP, ((dynamic)objDoc).Moeda, dblTotalDocumentoXml);
                             }
                         }
                         break;
