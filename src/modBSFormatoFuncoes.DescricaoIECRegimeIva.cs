@@ -21,8 +21,7 @@ namespace EVTEVIO
 			StdBECampos objTerceiro = null;
 			try
 			{
-				object tempRefParam = strTipoEntidade;
-				switch (tempRefParam)
+				switch (strTipoEntidade)
 				{
 					case "C" : 
                         

@@ -17,8 +17,6 @@ namespace EVTEVIO
 				case TTEConstantes.EnumRegimeFiscal.NacionalNormal : 
 				case TTEConstantes.EnumRegimeFiscal.NacionalIvaIncluido : 
 					// Domestic regimes keep the item's own code and rate.
-					strCodIva = strCodIva; 
-					dblTaxaIva = dblTaxaIva; 
 					break;
 				case TTEConstantes.EnumRegimeFiscal.NacionalIsentoIva : 
 					strCodIva = Convert.ToString((MotorLE as dynamic).Base.Params.CodigoIvaIsento); 

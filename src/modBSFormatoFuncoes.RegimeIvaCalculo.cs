@@ -22,15 +22,15 @@ namespace EVTEVIO
         {
             TTEConstantes.EnumRegimeFiscal DaRegimeIvaCalculoBE = TTEConstantes.EnumRegimeFiscal.NacionalNormal;
 
-            bool strIvaInc = Motor.Base.Series.DaValorAtributo(modulo, objDoc.Tipodoc, objDoc.Serie, "IvaIncluido");
+            bool blnIvaIncluido = Motor.Base.Series.DaValorAtributo(modulo, objDoc.Tipodoc, objDoc.Serie, "IvaIncluido");
             // Parsing ignores case, but a RegimeIva that names no EnumRegimesIva member throws
             // instead of falling back to a default.
-            dynamic StrRegimeIva = Enum.Parse(typeof(TTEConstantes.EnumRegimesIva), objDoc.RegimeIva, true);
+            dynamic enRegimeIva = Enum.Parse(typeof(TTEConstantes.EnumRegimesIva), objDoc.RegimeIva, true);
 
-            // FInt turns EspacoFiscal into an int before it is compared with 0, 1, 2 and 3.
-            if (Motor.DSO.Plat.Utils.FInt(objDoc.EspacoFiscal) == 0)
+            // FInt turns EspacoFiscal into an int before it is compared with the EnumEspacoFiscal codes.
+            if (Motor.DSO.Plat.Utils.FInt(objDoc.EspacoFiscal) == (int)TTEConstantes.EnumEspacoFiscal.NacionalNormal)
             {
-                switch (StrRegimeIva)
+                switch (enRegimeIva)
                 {
                     case TTEConstantes.EnumRegimesIva.Intracomunitario: // Intracomunitario
                         DaRegimeIvaCalculoBE = TTEConstantes.EnumRegimeFiscal.Intracomunitario;
@@ -44,19 +44,19 @@ namespace EVTEVIO
                         break;
                 }
             }
-            else if (Motor.DSO.Plat.Utils.FInt(objDoc.EspacoFiscal) == 1)
+            else if (Motor.DSO.Plat.Utils.FInt(objDoc.EspacoFiscal) == (int)TTEConstantes.EnumEspacoFiscal.NacionalIsento)
             {
                 // In fiscal area 1 only Isento changes the result, so every other regime stays
                 // NacionalNormal.
-                if (StrRegimeIva == TTEConstantes.EnumRegimesIva.Isento)
+                if (enRegimeIva == TTEConstantes.EnumRegimesIva.Isento)
                 {
                     DaRegimeIvaCalculoBE = TTEConstantes.EnumRegimeFiscal.NacionalIsentoIva;
                 }
             }
-            else if (Motor.DSO.Plat.Utils.FInt(objDoc.EspacoFiscal) == 2)
+            else if (Motor.DSO.Plat.Utils.FInt(objDoc.EspacoFiscal) == (int)TTEConstantes.EnumEspacoFiscal.Intracomunitario)
             {
                 // Teste se é Isento de IVA ou não ...
-                if (StrRegimeIva != TTEConstantes.EnumRegimesIva.Isento)
+                if (enRegimeIva != TTEConstantes.EnumRegimesIva.Isento)
                 {
                     DaRegimeIvaCalculoBE = TTEConstantes.EnumRegimeFiscal.NacionalNormal;
                 }
@@ -67,9 +67,9 @@ namespace EVTEVIO
                     DaRegimeIvaCalculoBE = TTEConstantes.EnumRegimeFiscal.Intracomunitario;
                 }
             }
-            else if (Motor.DSO.Plat.Utils.FInt(objDoc.EspacoFiscal) == 3)
+            else if (Motor.DSO.Plat.Utils.FInt(objDoc.EspacoFiscal) == (int)TTEConstantes.EnumEspacoFiscal.Externo)
             {
-                switch (StrRegimeIva)
+                switch (enRegimeIva)
                 {
                     case TTEConstantes.EnumRegimesIva.Normal:
                         DaRegimeIvaCalculoBE = TTEConstantes.EnumRegimeFiscal.NacionalNormal;
@@ -89,7 +89,7 @@ namespace EVTEVIO
                 }
             }
             //***Sei o que estou a fazer, mas quando o Cliente não tem NIF e o DOC é de FR, está a acontecer calculos de IVA indevido...
-            if (DaRegimeIvaCalculoBE == TTEConstantes.EnumRegimeFiscal.NacionalNormal & strIvaInc == true) { DaRegimeIvaCalculoBE = TTEConstantes.EnumRegimeFiscal.NacionalIvaIncluido; }
+            if (DaRegimeIvaCalculoBE == TTEConstantes.EnumRegimeFiscal.NacionalNormal & blnIvaIncluido == true) { DaRegimeIvaCalculoBE = TTEConstantes.EnumRegimeFiscal.NacionalIvaIncluido; }
 
             return DaRegimeIvaCalculoBE;
         }
