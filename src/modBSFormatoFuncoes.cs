@@ -191,29 +191,28 @@ namespace EVTEVIO
                 }
                 else
                 {
-                    string stateVariable = strModulo;
-                    if ((stateVariable == "M"))
+                    if ((strModulo == "M"))
                     {
                         myCampos = Motor.PagamentosRecebimentos.TabCCorrentes.DaValorAtributos(strTipoDoc, new string[] { "TipoDocumento", "Natureza" });
                         intTipoDocumento = Motor.DSO.Plat.Utils.FInt(myCampos["TipoDocumento"]);
                         strNatureza = Motor.DSO.Plat.Utils.FStr(myCampos["Natureza"]);
 
                     }
-                    else if ((stateVariable == "C"))
+                    else if ((strModulo == "C"))
                     {
                         myCampos = Motor.Compras.TabCompras.DaValorAtributos(strTipoDoc, new string[] { "TipoDocumento", "PagarReceber" });
                         intTipoDocumento = Motor.DSO.Plat.Utils.FInt(myCampos["TipoDocumento"]);
                         strNatureza = Motor.DSO.Plat.Utils.FStr(myCampos["PagarReceber"]);
 
                     }
-                    else if ((stateVariable == "V"))
+                    else if ((strModulo == "V"))
                     {
                         myCampos = Motor.Vendas.TabVendas.DaValorAtributos(strTipoDoc, new string[] { "TipoDocumento", "PagarReceber" });
                         intTipoDocumento = Motor.DSO.Plat.Utils.FInt(myCampos["TipoDocumento"]);
                         strNatureza = Motor.DSO.Plat.Utils.FStr(myCampos["PagarReceber"]);
 
                     }
-                    else if ((stateVariable == "N"))
+                    else if ((strModulo == "N"))
                     {
                         myCampos = Motor.Internos.TabInternos.DaValorAtributos(strTipoDoc, new string[] { "TipoDocumento", "PagarReceber" });
                         intTipoDocumento = Motor.DSO.Plat.Utils.FInt(myCampos["TipoDocumento"]);
@@ -228,7 +227,7 @@ namespace EVTEVIO
                 {
                     return functionReturnValue = 1;
                 }
-                else if ((strModulo == "M") && (!((intTipoDocumento == 2) || (intTipoDocumento == 1) || (intTipoDocumento == 9))))
+                else if ((strModulo == "M") && (!((intTipoDocumento == TTEConstantes.TIPODOCCC_ADIANTAMENTO) || (intTipoDocumento == TTEConstantes.TIPODOCCC_PENDENTE) || (intTipoDocumento == TTEConstantes.TIPODOCCC_VALOREXCESSO))))
                 {
                     if ((strNatureza == "D") || (strNatureza == "P"))
                     {
